@@ -1,0 +1,20 @@
+using CncElectron.Domain.Component;
+using ClientCore;
+using Microsoft.AspNetCore.Mvc;
+using System;
+using CncElectron.Entities;
+
+namespace CncElectron.Controllers
+{
+    /// <summary>
+    /// Passes Program.StartTime as "version", like every modal dialog page.
+    /// </summary>
+    public class StartController : Controller
+    {
+        public IActionResult Index()
+        {
+            ViewData["version"] = CncElectron.Program.StartTime;
+            return View();
+        }
+    }
+}

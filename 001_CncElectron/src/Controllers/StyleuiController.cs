@@ -1,0 +1,18 @@
+using CncElectron.Entities;
+using Microsoft.AspNetCore.Mvc;
+using System;
+
+namespace CncElectron.Controllers
+{
+    public class StyleuiController : Controller
+    {
+        /// <summary>
+        /// Unlike the other pages, no version value is set here.
+        /// </summary>
+        public IActionResult Index()
+        {
+            return View();
+        }
+
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace CncElectron.Domain.Component
+{
+    /// <summary>
+    /// 查找文件
+    /// </summary>
+    public class FindFileComponent
+    {
+        /// <summary>
+        /// 开始扫描
+        /// </summary>
+        public static bool Start = true;
+        /// <summary>
+        /// 查询包含主程序文件的磁盘分区目录
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<List<String>> FindGameFilePath()
+        {
+            List<String> returnInfo = new List<string>();
+
+            await Task.Run(() =>
+            {
+                try
+                {
+                    //查出当前计算机有几个盘符
+                    String[] Logicals = Environment.GetLogicalDrives();
+                    using (MFTScanner Scanner = new MFTScanner())
+                    {
+                        foreach (string v in Logicals)
+                        {
+                            if (Start == false)
+                                return;
+                            List<String> myScanFile = Scanner.EnumerateFiles(v).ToList();
+                            foreach (String findFile in myScanFile)
+                            {
+                                // Skips paths containing '$', "cache" or "Cache" past the first
+                                // character, which covers system and cache folders.
+                                if (findFile.IndexOf('$') > 0 || findFile.IndexOf("cache") > 0 || findFile.IndexOf("Cache") > 0)
+                                {
+                                    continue;
+                                }
+                                // Contains rather than equality also matches names that only
+                                // include "gamemd.exe".
+                                if (Path.GetFileName(findFile).Contains("gamemd.exe"))
+                                {
+                                    returnInfo.Add(findFile);return;
+                                }
+                            }
+                            myScanFile.Clear();
+                            myScanFile = null;
+                        }
+                        Logicals = null;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // Errors are only logged; the caller gets an empty list, as it would if
+                    // nothing was found.
+                    Console.WriteLine(ex);
+                }
+            });
+            return returnInfo;
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ReplayCore
+{
+    public enum GameIDEnum
+    {
+        Replay1 = 0,
+        Replay2 = 1,
+    }
+}
