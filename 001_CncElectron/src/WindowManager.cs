@@ -7,7 +7,6 @@ using ElectronNET.API;
 using ElectronNET.API.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PackTool;
 using System;
 using System.Collections.Generic;
 using System.IO;

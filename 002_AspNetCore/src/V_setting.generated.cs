@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCore.Views_Modal_setting), @"mvc.1.0.view", @"/Views/Modal/setting.cshtml")]
 namespace AspNetCore
 {
     #line hidden

@@ -1,3 +1,4 @@
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCore.Views_Login__ViewStart), @"mvc.1.0.view", @"/Views/Login/_ViewStart.cshtml")]
 namespace AspNetCore
 {
     #line hidden

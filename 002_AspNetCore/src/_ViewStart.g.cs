@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCore.Views_Details__ViewStart), @"mvc.1.0.view", @"/Views/Details/_ViewStart.cshtml")]
 namespace AspNetCore
 {
     #line hidden
@@ -70,42 +71,34 @@ namespace AspNetCore
     #line default
     #line hidden
     #line 8 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2;
     
     #line default
     #line hidden
     #line 10 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Controllers;
     
     #line default
     #line hidden
     #line 11 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Data;
     
     #line default
     #line hidden
     #line 12 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.DataAccess;
     
     #line default
     #line hidden
     #line 13 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Models;
     
     #line default
     #line hidden
     #line 14 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Models.Tables;
     
     #line default
     #line hidden
     #line 15 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Models.ViewModels;
     
     #line default
     #line hidden
     #line 16 "/Views/_ViewImports.cshtml"
-    using peltalia.ra2.Views;
     
     #line default
     #line hidden

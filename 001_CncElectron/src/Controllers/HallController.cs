@@ -6,7 +6,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using CncElectron.Domain;
-using CncElectron.Domain.Attribute;
 using CncElectron.Domain.Component;
 using CncElectron.Domain.Multiplayer;
 using CncElectron.Domain.Multiplayer.GameMap;

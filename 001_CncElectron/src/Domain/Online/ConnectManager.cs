@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CncElectron.Entities;
-using CncElectron.Utilities;
 using ClientCore;
-using ClientCore.Online;
 using ClientCore.Game;
 using System.Threading.Tasks;
 using CncElectron.Domain.IDomain;
-using CncElectron.Windows;
 using GeneralUpdate.ClientCore;
 using ReplayCore;
 
