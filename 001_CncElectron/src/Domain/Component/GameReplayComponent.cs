@@ -1,5 +1,6 @@
 using ClientCore;
 using ClientCore.Game;
+using FileUtils = ClientCore.FileUtils;
 using Ionic.Zip;
 using ReplayCore.Services;
 using System;
