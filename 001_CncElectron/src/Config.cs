@@ -66,8 +66,26 @@ namespace CncElectron
                 gameUrl = RequestProtocol + "i.playhub.example/game/yr20211001.zip";
                 gameDataUrl = RequestProtocol + "replay-center.playhub.example/";
             }
+
+            // 设置了平台地址（host:port）时，所有地址改用该主机，路径不变
+            string host = UserIniSettings.Instance.PlatformHost.Value;
+            if (!string.IsNullOrEmpty(host))
+            {
+                gatewayAdress = UseHost(gatewayAdress, host);
+                api = UseHost(api, host);
+                mapUrl = UseHost(mapUrl, host);
+                wsUrl = UseHost(wsUrl, host);
+                tunnelUrl = UseHost(tunnelUrl, host);
+                gameUrl = UseHost(gameUrl, host);
+                gameDataUrl = UseHost(gameDataUrl, host);
+            }
             
             ClientCore.LoggerHelp.Debug($"gatewayAdress:{RequestProtocol},{MainClientConstants.OSId}");
+        }
+
+        private static string UseHost(string url, string host)
+        {
+            return url == null ? null : System.Text.RegularExpressions.Regex.Replace(url, "^([a-z]+://)[^/]+", "${1}" + host);
         }
 
         public string gatewayAdress { get; set; }
