@@ -40,6 +40,12 @@ namespace ReplayCore.Services
             this.data_source = data_source;
         }
 
+        public override void RegistToPacketRouter(PacketRouter packet_router)
+        {
+            this.packet_router = packet_router;
+            packet_router.AddMotivator(this);
+        }
+
         private struct PrivateCommHeader
         {
             public MagicType PrivateMagicNumber;

@@ -129,6 +129,7 @@ namespace ReplayCore.Services
 
         public void Clean()
         {
+            IsUdpcRecvStart = false;
             UdpClient.Close();
             UdpClient.Dispose();
         }
