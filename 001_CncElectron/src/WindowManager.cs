@@ -1266,7 +1266,7 @@ namespace CncElectron
                     }
 
                     string savePath = fileSavePath + fileName + ".zip";
-                    DownLoadUtil.Initialize().DownLoadStart(savePath, downLoadInfo.DownLoadPath, downLoadInfo.Sign, true, DownloadTypeEnum.REPLAY, downLoadInfo.Date);
+                    DownLoadUtil.Initialize().DownLoadStart(savePath, downLoadInfo.DownLoadPath, downLoadInfo.Sign, true, DownloadTypeEnum.Replay, downLoadInfo.Date);
                     ProgramConstants.ReplayStatus = true;
                 }
                 else
@@ -1417,7 +1417,7 @@ namespace CncElectron
         /// </summary>
         /// <param name="msg"></param>
         /// <param name="isMain"></param>
-        public void SendNotice(string msg, WebNoticeType type, bool isMain = true)
+        public void SendNotice(string msg, WebNoticeType type, bool isMain)
         {
             SendNoticeToWeb(new WebNotice
             {
@@ -1432,13 +1432,13 @@ namespace CncElectron
         /// </summary>
         /// <param name="msg"></param>
         /// <param name="isMain"></param>
-        public void SendNotice(string msg, WebNoticeType type, int code, bool isMain = true)
+        public void SendNotice(string msg, WebNoticeType type = WebNoticeType.ToastWarn, int hintCode = 0, bool isMain = true)
         {
             SendNoticeToWeb(new WebNotice
             {
                 Type = type,
                 IsAuto = true,
-                Code = code,
+                Code = hintCode,
                 Msg = msg
             }, isMain: isMain);
         }

@@ -231,7 +231,7 @@ namespace CncElectron.Controllers
                 if (mapId == 0 && string.IsNullOrEmpty(imageFilePath))//编辑不需要缩略图
                 {
                     mapPreviewPath = Path.ChangeExtension(mapFilePath, ".png");
-                    if (!File.Exists(mapPreviewPath))
+                    if (!System.IO.File.Exists(mapPreviewPath))
                     {
                        var sucess = MapPreviewExtractor.ExtractMapPreview(new IniFile(mapFilePath), mapPreviewPath);
                     }
@@ -304,7 +304,7 @@ namespace CncElectron.Controllers
                         //创建ZIP
                         MapSharer.CreateZipFile(mapFilehaveFiles, mapConfigPath, UniversalUtil.GetMapPassword(Utilities.CalculateSha1ForFile(mapFilePath)));
 
-                    if (!File.Exists(mapConfigPath))
+                    if (!System.IO.File.Exists(mapConfigPath))
                     {
                         apiResponse.ErrorMsg = "压缩文件失败!";
                         return apiResponse;
@@ -344,9 +344,9 @@ namespace CncElectron.Controllers
             {
                 // The temporary zip is removed on every exit, including the early returns and
                 // exceptions. This runs even when mapConfigPath is still "".
-                if (File.Exists(mapConfigPath))
+                if (System.IO.File.Exists(mapConfigPath))
                 {
-                    File.Delete(mapConfigPath);
+                    System.IO.File.Delete(mapConfigPath);
                 }
             }
 

@@ -133,7 +133,7 @@ namespace CncElectron.Controllers
                 var repairToolPath = ProgramConstants.GetBaseResourcePath() + ProgramConstants.RepairTool;
                 // The repair tool is extracted from the tool archive only when it is not already
                 // present.
-                if (!File.Exists(repairToolPath))
+                if (!System.IO.File.Exists(repairToolPath))
                 {
                     GameVerIficate.Initialize().ExtractZipFile(ProgramConstants.GetGameToolPath(), ProgramConstants.GetBaseResourcePath(), false);
                 }
