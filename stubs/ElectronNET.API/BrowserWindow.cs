@@ -1,5 +1,6 @@
 // Stand-in for ElectronNET's BrowserWindow, WebContents and Session: a window's state, one stdout line per action.
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using ElectronNET.API.Entities;
 
@@ -43,9 +44,17 @@ namespace ElectronNET.API
 
         public event Action OnUnmaximize;
 
+        private int shown;
+
+        /// <summary>
+        /// Once: when its page first connects, or after the wait without one.
+        /// </summary>
         internal void ReadyToShow()
         {
-            OnReadyToShow?.Invoke();
+            if (Interlocked.Exchange(ref shown, 1) == 0)
+            {
+                OnReadyToShow?.Invoke();
+            }
         }
 
         internal void Log(string action)

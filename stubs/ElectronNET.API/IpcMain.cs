@@ -14,7 +14,7 @@ namespace ElectronNET.API
 {
     /// <summary>
     /// Routes {channel, args} frames: a page's send reaches the listeners of its channel, Send reaches
-    /// every page open at the path of the URL the window shows.
+    /// every page of that window or open at the path of the URL it shows.
     /// </summary>
     public sealed class IpcMain
     {
@@ -47,7 +47,7 @@ namespace ElectronNET.API
             RendererConnection[] targets;
             lock (connections)
             {
-                targets = connections.Where(a => string.Equals(a.Path, path, StringComparison.OrdinalIgnoreCase)).ToArray();
+                targets = connections.Where(a => a.WindowId == window.Id || string.Equals(a.Path, path, StringComparison.OrdinalIgnoreCase)).ToArray();
             }
             foreach (RendererConnection connection in targets)
             {
@@ -104,6 +104,8 @@ namespace ElectronNET.API
             if (window != null)
             {
                 window.Follow(parts[0]);
+                connection.WindowId = window.Id;
+                Task.Delay(200).ContinueWith(task => window.ReadyToShow());
                 connection.Send(JsonConvert.SerializeObject(new { channel = "electron:window", args = new[] { window.Id } }));
             }
             return path;
@@ -165,6 +167,8 @@ namespace ElectronNET.API
             }
 
             public string Path { get; set; }
+
+            public int WindowId { get; set; }
 
             public void Send(string frame)
             {

@@ -29,7 +29,7 @@ namespace ElectronNET.API
         }
 
         /// <summary>
-        /// The window is ready to show a moment after this returns, so handlers attached at once get the event.
+        /// The window is ready to show once its page connects to the bridge, or after a few seconds without one.
         /// </summary>
         public Task<BrowserWindow> CreateWindowAsync(BrowserWindowOptions options, string loadUrl)
         {
@@ -39,7 +39,7 @@ namespace ElectronNET.API
                 window = new BrowserWindow(++lastId, options, loadUrl);
                 windows.Add(window);
             }
-            Task.Delay(200).ContinueWith(task => window.ReadyToShow());
+            Task.Delay(5000).ContinueWith(task => window.ReadyToShow());
             return Task.FromResult(window);
         }
 

@@ -105,6 +105,7 @@ namespace PlatformServer
                 return Reply.Ok(seed.MinVersion);
             });
 
+            // Read by the client's start-up update check, before anyone logs in.
             Api.Get(app, "battlecenter/redwar/version/v2/validate", call =>
             {
                 if (!Version.TryParse(call.Str("version"), out Version version))
@@ -118,7 +119,7 @@ namespace PlatformServer
                 }
                 newer.Reverse();
                 return Reply.Ok(new { isForcibly = version < new Version(seed.MinVersion), clientType = newer[0].Version.ClientType, updateVersions = newer.Select(a => a.View).ToList() });
-            });
+            }, true);
 
             // Read by the update library, which sends no login headers.
             Api.Get(app, "battlecenter/redwar/version/v1/update-info", call =>

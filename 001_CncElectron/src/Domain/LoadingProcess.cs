@@ -89,7 +89,7 @@ namespace CncElectron.Domain
             // The flag is set before netLobby.Initialize runs. Progress step 3 is sent after that.
             isAlreadyLoading = true;
              netLobby.Initialize();
-            WindowManager.Initialize().SendToRenderer(ChannelMsgType.LOADING_PROCESS, 3);
+            WindowManager.Initialize().SendToRenderer(ChannelMsgType.LOADING_PROCESS, 3, true);
 
         }
     }
