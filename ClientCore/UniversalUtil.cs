@@ -57,7 +57,7 @@ namespace ClientCore
         }
 
         /// <summary>
-        /// RSA 解密：privateKey 为 PKCS#8 私钥 DER 的 Base64（openssl pkey -outform DER | base64 -w0），
+        /// RSA 解密：privateKey 为 PKCS#8 私钥 DER 的 Base64（openssl pkcs8 -topk8 -nocrypt -outform DER | base64 -w0），
         /// cipherText 为 PKCS#1 v1.5 填充密文的 Base64（openssl pkeyutl -encrypt | base64 -w0），
         /// 返回 UTF-8 明文；密钥或密文无效时返回空字符串
         /// </summary>

@@ -35,6 +35,8 @@ namespace CncElectron.Tests.Fixture
             process = Run(Path.Combine(Folder, "CncElectron.dll"), "/electronWebPort=" + Port, Folder, tmp, Output);
             http.BaseAddress = new Uri($"http://localhost:{Port}/");
             WaitForOutput("electron: window 1 loads");
+            Main = OpenPage("/Login/index");
+            WaitUntil(() => Output.Any(a => a.Contains("clears cache") || a.Contains("held by another process")), 60, "start-up work");
         }
 
         public string Folder { get; }
@@ -44,7 +46,7 @@ namespace CncElectron.Tests.Fixture
         public long UserId { get; private set; }
 
         /// <summary>
-        /// The page of the main window, answering the heartbeat (made by Login or on first use).
+        /// The page of the main window, answering the heartbeat; its connecting lets the start-up work run.
         /// </summary>
         public Page Main { get; private set; }
 
@@ -56,7 +58,6 @@ namespace CncElectron.Tests.Fixture
         public void Login(long userId, string name)
         {
             UserId = userId;
-            Main ??= OpenPage("/Login/index");
             JObject result = Post("Login/LoginSuccess", new { nickName = name, userId, avatar = "", headers = JsonConvert.SerializeObject(new Dictionary<string, string> { ["access_token"] = userId.ToString() }) });
             if (!(bool)result["success"])
             {

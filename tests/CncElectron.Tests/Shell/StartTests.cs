@@ -20,13 +20,11 @@ namespace CncElectron.Tests.Shell
             string lockFolder = Directory.CreateTempSubdirectory().FullName;
             Client first = platform.StartClient(lockFolder: lockFolder);
             Assert.EndsWith("/Login/index", first.WaitForOutput("electron: window 1 loads"));
-            first.OpenPage("/Login/index");
             first.WaitForOutput("single instance lock");
             Client.WaitUntil(() => first.Log().Contains("不需要更新"), 30, "the update check's answer");
             Assert.True(Directory.Exists(Path.Combine(first.Folder, "GameData")));
 
             Client second = platform.StartClient(lockFolder: lockFolder);
-            second.OpenPage("/Login/index");
             second.WaitForOutput("held by another process");
             Client.WaitUntil(() => second.HasExited, 30, "second copy exits");
             Assert.False(first.HasExited);

@@ -60,8 +60,8 @@ namespace CncElectron.Domain.Component
             // ExtractZipFile returns the zip entry name of gamemd.exe with forward slashes. With a
             // save directory "D:\Games" and the entry "yr/gamemd.exe", the result is
             // "D:\Games\yr\gamemd.exe". If extraction fails or no such entry exists, the result is
-            // the directory plus a trailing backslash.
-            string savePath = e.SaveDirectoryPath + '\\' + ExtractZipFile(e.SaveFilePath, e.SaveDirectoryPath).Replace('/', '\\');
+            // the directory plus a trailing separator.
+            string savePath = e.SaveDirectoryPath + Path.DirectorySeparatorChar + ExtractZipFile(e.SaveFilePath, e.SaveDirectoryPath).Replace('/', Path.DirectorySeparatorChar);
             // "101" means extraction is finished. The values 0 to 100 are used for download and
             // unpack progress.
             WindowManager.Initialize().SendToRenderer(ChannelMsgType.SendDownloadInfo, new ToWebDownLoadInfo
@@ -89,7 +89,7 @@ namespace CncElectron.Domain.Component
             // The archive is saved three levels above the client folder, so "C:\a\b\c\d" gives
             // "C:\a". This throws if the client path has fewer ancestors.
             string dicParent = dirInfo.Parent.Parent.Parent.FullName;
-            string savePath = $"{dicParent}\\yr.zip";
+            string savePath = Path.Combine(dicParent, "yr.zip");
             BigFileDownLoadUtil.Initialize().DownLoadStart(savePath, Config.Initialize().gameUrl, "game", false, true, 3);
         }
 
