@@ -3,6 +3,7 @@ using CncElectron.Domain.Component;
 using CncElectron.Entities;
 using CncElectron.Entities.Response;
 using ClientCore;
+using ClientCore.Game;
 using ElectronNET.API;
 using ElectronNET.API.Entities;
 using Newtonsoft.Json;
@@ -80,6 +81,8 @@ namespace CncElectron
         {
             Task.Run(() => StartQueue());
             Task.Run(() => StartMajorQueue());
+            GameProcessLogic.GameProcessStarting += () => OperateAllWindows(WindowStatus.Hide);
+            GameProcessLogic.GameRunasProcessExited += () => OperateAllWindows(WindowStatus.Show);
         }
         /// <summary>
         /// send queue
@@ -1483,6 +1486,7 @@ namespace CncElectron
         /// <param name="gameReplayInfo"></param>
         private void GameReplay(GameReplayInfo gameReplayInfo)
         {
+            GameReplayComponent.Initialize().StartReplay(gameReplayInfo.Name);
         }
         private void ActiveStatusChange(bool status)
         {

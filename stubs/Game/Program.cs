@@ -25,7 +25,7 @@ if (!args.Contains("-PLAYBACK"))
 }
 
 short own = short.Parse(ini["Settings.Port"]);
-short player = short.Parse(ini["Other1.Port"]);
+short player = short.Parse(ini.GetValueOrDefault("Other1.Port", "0"));
 int players = Enumerable.Range(1, 7).Count(i => ini.ContainsKey("Other" + i + ".Port"));
 var udp = new UdpClient();
 udp.Connect(ini["Tunnel.Ip"], int.Parse(ini["Tunnel.Port"]));

@@ -70,6 +70,7 @@ namespace CncElectron.Domain
         }
         private void Finish() {
             GameDataComponent.Initialize();
+            GameReplayComponent.Initialize();
             // Any previous lobby is disposed before its replacement is built.
             if(netLobby != null) 
             {

@@ -30,8 +30,9 @@
 // Server -> client
 //   MESSAGE      destination, subscription, message-id, content-type:application/json; body a
 //                UserEventDTO {"event","destination" (the channel),"body","timestamp" (seconds)}.
-//                "To the channel": to every socket subscribed to /topic/<channel>, the sender's
-//                too; "to the user": to the user's sockets subscribed to /user/queue/events.
+//                "To the channel": to the sockets of its members (and of the one leaving it)
+//                subscribed to /topic/<channel>, the sender's too; "to the user": to the user's
+//                sockets subscribed to /user/queue/events.
 //     welcome        "text"                                      -> OnWelcomeMessageReceived
 //     join           {hostId,name,ident,avatar,userId,customField}; hostId: the channel's host,
 //                    ident: the user id as text                  -> OnUserJoinedChannel
@@ -304,7 +305,7 @@ namespace PlatformServer.Chat
         {
             if (channels.TryGetValue(channelName, out ChatChannel channel) && channel.Members.Remove(userId))
             {
-                ToChannel(channelName, eventName, new { userId });
+                ToChannel(channelName, eventName, new { userId }, userId);
                 if (channel.Members.Count == 0)
                 {
                     channels.Remove(channelName);
@@ -348,9 +349,13 @@ namespace PlatformServer.Chat
             Deliver(sessions.Where(s => s.UserId == userId), UserQueue, eventName, destination, body);
         }
 
-        private void ToChannel(string channelName, string eventName, object body)
+        /// <summary>
+        /// To the members of the channel (and the one leaving it) subscribed to its topic.
+        /// </summary>
+        private void ToChannel(string channelName, string eventName, object body, long leaving = 0)
         {
-            Deliver(sessions, TopicPrefix + channelName, eventName, channelName, body);
+            channels.TryGetValue(channelName, out ChatChannel channel);
+            Deliver(sessions.Where(s => s.UserId == leaving || channel != null && channel.Members.Contains(s.UserId)), TopicPrefix + channelName, eventName, channelName, body);
         }
 
         private void Deliver(IEnumerable<ChatSession> targets, string subscribed, string eventName, string destination, object body)

@@ -25,11 +25,15 @@ namespace CncElectron.Tests.Fixture
 
         public readonly ConcurrentQueue<string> Output = new ConcurrentQueue<string>();
 
-        public Client(PlatformFixture platform, string gamePath, string lockFolder)
+        /// <summary>
+        /// The program folder lies three folders down, as in an installed app's resources, since the game download
+        /// saves three folders above it; settings are more lines for its settings file.
+        /// </summary>
+        public Client(PlatformFixture platform, string gamePath, string lockFolder, string settings)
         {
-            Folder = Path.Combine(Path.GetTempPath(), "cnc-client-" + Guid.NewGuid().ToString("N"));
+            Folder = Path.Combine(Path.GetTempPath(), "cnc-client-" + Guid.NewGuid().ToString("N"), "app", "resources", "bin");
             Copy(Path.Combine(PlatformFixture.Root, "001_CncElectron/bin/Debug/net10.0"), Folder);
-            File.WriteAllText(Path.Combine(Folder, "UserSettings.ini"), $"[Settings]\nPlatformHost=127.0.0.1:{platform.PlatformPort}\nGamePath={gamePath}\n");
+            File.WriteAllText(Path.Combine(Folder, "UserSettings.ini"), $"[Settings]\nPlatformHost=127.0.0.1:{platform.PlatformPort}\nGamePath={gamePath}\n{settings}\n");
             Port = PlatformFixture.FreePort();
             string tmp = lockFolder ?? Directory.CreateDirectory(Path.Combine(Folder, "tmp")).FullName;
             process = Run(Path.Combine(Folder, "CncElectron.dll"), "/electronWebPort=" + Port, Folder, tmp, Output);

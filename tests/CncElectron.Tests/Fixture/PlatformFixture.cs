@@ -53,9 +53,9 @@ namespace CncElectron.Tests.Fixture
         /// <summary>
         /// A new client process in its own copy of the program folder, pointed at the platform stand-in.
         /// </summary>
-        public Client StartClient(string gamePath = "", string lockFolder = null)
+        public Client StartClient(string gamePath = "", string lockFolder = null, string settings = "")
         {
-            var client = new Client(this, gamePath, lockFolder);
+            var client = new Client(this, gamePath, lockFolder, settings);
             lock (clients)
             {
                 clients.Add(client);

@@ -151,7 +151,7 @@ namespace CncElectron.Domain.Component
                         continue;
                     }
                     zipEntry.Extract(saveDirectoryPath, ExtractExistingFileAction.OverwriteSilently);
-                    replayConfigs.Add(ProgramConstants.GamePath + zipEntry.FileName);
+                    replayConfigs.Add(Path.Combine(saveDirectoryPath, zipEntry.FileName));
                 }
             }
             File.Delete(sourcePath);
@@ -284,6 +284,7 @@ namespace CncElectron.Domain.Component
 
         private void GameProcessLogic_GameRunasProcessExited()
         {
+            GameProcessLogic.GameRunasProcessExited -= GameProcessLogic_GameRunasProcessExited;
             Task.Run(() =>
             {
                 ProgramConstants.ReplayStatus = false;

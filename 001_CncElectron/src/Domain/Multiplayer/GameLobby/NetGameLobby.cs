@@ -140,10 +140,7 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
             lock (locker)
             {
                 players = setInfo.setPlayers != null ? Copy(setInfo.setPlayers) : new List<PlayerInfo> { NewPlayer(ProgramConstants.PLAYERNAME, ProgramConstants.Avatar, ProgramConstants.UserId, ProgramConstants.CustomField) };
-            }
-            if (setInfo.setPlayers == null)
-            {
-                players[0].IsHost = true;
+                players.ForEach(a => a.IsHost = a.UserId == hostUserId);
             }
             // 匹配房间的选项已由 SetGameOptions 锁定，其余房间从地图预设开始
             if (!IsMatched)
@@ -562,7 +559,8 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
                 }
                 return true;
             }
-            if (onlyCheck || string.IsNullOrEmpty(mapSha1))
+            // 同一张地图已在下载中
+            if (onlyCheck || string.IsNullOrEmpty(mapSha1) || mapSha1 == syncMapSha1)
             {
                 return false;
             }
@@ -693,9 +691,24 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
 
         private void ShowMap()
         {
-            GameRoomInfo roomInfo = BuildRoomInfo();
-            roomInfo.MapPreviewBase64 = mapLoader.GetMapPrivewBase64(mapMode, mapSha1);
-            WindowManager.Initialize().SendToRenderer(ChannelMsgType.RoomChangeMap, roomInfo, false);
+            RoomMapInfo mapInfo = WithMap(new RoomMapInfo());
+            mapInfo.MapPreviewBase64 = mapLoader.GetMapPrivewBase64(mapMode, mapSha1);
+            WindowManager.Initialize().SendToRenderer(ChannelMsgType.RoomChangeMap, mapInfo, false);
+        }
+
+        /// <summary>
+        /// 房间地图的各项
+        /// </summary>
+        private T WithMap<T>(T mapInfo) where T : RoomMapInfo
+        {
+            mapInfo.MapName = mapName;
+            mapInfo.MapSha1 = mapSha1;
+            mapInfo.MapType = mapMode;
+            mapInfo.ImageUrl = mapImageUrl;
+            mapInfo.Label = mapLabel;
+            mapInfo.MapMaxPlayers = HasMap() ? map.MaxPlayers : playerLimit;
+            mapInfo.StartingLocations = HasMap() ? map.startingLocations : new List<NewPointInfo>();
+            return mapInfo;
         }
 
         #endregion
@@ -833,18 +846,12 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
         private GameRoomInfo BuildRoomInfo()
         {
             List<PlayerInfo> roomPlayers = Copy(players);
-            return new GameRoomInfo
+            return WithMap(new GameRoomInfo
             {
                 RoomNo = roomNo,
                 RoomName = roomName,
                 ChannelName = channel?.ChannelName,
-                MapName = mapName,
-                MapSha1 = mapSha1,
-                MapType = mapMode,
                 Mode = mapMode,
-                ImageUrl = mapImageUrl,
-                Label = mapLabel,
-                MapMaxPlayers = HasMap() ? map.MaxPlayers : playerLimit,
                 MaxPlayers = playerLimit,
                 GameVersion = gameVersion,
                 Money = "10000",
@@ -855,9 +862,8 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
                 Password = isCustomPassword ? password : "",
                 IsLadder = playGameType == PlayGameType.Ladder,
                 ActiveTime = (int)UniversalUtil.GetUtcTime(),
-                GameOption = CheckGameOption.OptionInfos,
-                StartingLocations = HasMap() ? map.startingLocations : new List<NewPointInfo>()
-            };
+                GameOption = CheckGameOption.OptionInfos
+            });
         }
 
         private void RoomNotice(string message)
