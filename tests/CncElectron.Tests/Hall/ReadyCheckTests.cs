@@ -57,7 +57,7 @@ namespace CncElectron.Tests.Hall
             Assert.False((bool)client.Get("Hall/StartMatchIng")["success"]);
             Client.WaitUntil(() => File.ReadAllText(extensions) == original && File.Exists(Path.Combine(game, "GameFileCopy", "stray.exe")), 30, "repair of the game folder");
             Assert.True(File.Exists(Path.Combine(game, "Spawn", "gamemd-spawn.dll")));
-            Assert.NotEqual(0, (int)client.Get("Hall/StartMatchIng")["errorCode"]);
+            Client.WaitUntil(() => (int)client.Get("Hall/StartMatchIng")["errorCode"] != 0, 30, "the repaired folder passing the check and reaching the platform");
         }
     }
 }
