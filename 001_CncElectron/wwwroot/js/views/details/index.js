@@ -6,7 +6,7 @@
     function showPlayers(list) {
         players = list || [];
         $('#players').innerHTML = players.map(function (p, i) {
-            var ai = p.isAi || p.isAI;
+            var ai = p.isAi;
             return '<tr data-i="' + i + '"><td>' + app.esc(p.name) + (p.isHost ? ' (host)' : '') + '</td>' + fields.map(function (f) {
                 return '<td><input type="number" style="width:4em" data-f="' + f + '" value="' + app.esc(p[f]) + '" /></td>';
             }).join('') + '<td><input type="checkbox" data-f="ready"' + (p.ready ? ' checked' : '') + ' /></td><td><button data-op="0">Save</button>'
@@ -81,7 +81,7 @@
     $('#changeMap').addEventListener('click', function () {
         var m = maps[$('#maps').value];
         if (m) {
-            app.send('RoomChangeMap', { mapSha1: m.shA1 || m.sha1, mapGameMode: mode, mapName: m.name, imageUrl: '', label: '' });
+            app.send('RoomChangeMap', { mapSha1: m.shA1, mapGameMode: mode, mapName: m.name, imageUrl: '', label: '' });
         }
     });
     $('#send').addEventListener('click', function () {

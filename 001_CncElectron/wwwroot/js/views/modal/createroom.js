@@ -10,7 +10,7 @@
         app.get('/Modal/GetMaps', { page: 1, limit: 50, model: $('#mode').value }).then(function (list) {
             var mode = $('#mode').value;
             maps = (last && (last.models || []).indexOf(mode) >= 0 ? [last] : []).concat(list.map(function (m) {
-                return { name: m.name, mapSha1: m.shA1 || m.sha1, imageUrl: '' };
+                return { name: m.name, mapSha1: m.shA1, imageUrl: '' };
             }));
             $('#map').innerHTML = maps.map(function (m, i) {
                 return option(i, m.name);
