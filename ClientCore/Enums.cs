@@ -78,11 +78,12 @@ namespace ClientCore
     }
 
     /// <summary>
-    /// 匹配类型：页面传来的编号原样交给平台
+    /// 匹配类型：页面传来的编号原样交给平台（平台规则的 gameType）
     /// </summary>
     public enum MatchIngType
     {
-        None
+        None,
+        OneVsOne
     }
 
     public enum MatchIngOperateEnum
