@@ -636,7 +636,7 @@ namespace CncElectron
                     }
                 }
             }
-            foreach (var windowInfo in windowMaps)
+            foreach (var windowInfo in windowMaps.ToList())
             {
                 try
                 {

@@ -273,7 +273,8 @@ namespace PlatformServer
                 }
                 if (!isAi && !string.IsNullOrEmpty(call.Str("noticeMsg")))
                 {
-                    Hub.HandleCommand(call.UserId, call.Str("noticeMsg"));
+                    // The room password was checked above; the client puts the typed one, not the channel key, in this JOIN.
+                    Hub.HandleCommand(call.UserId, call.Str("noticeMsg"), true);
                 }
                 return Reply.Ok(call.Str("roomNo"));
             });

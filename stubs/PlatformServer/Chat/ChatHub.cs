@@ -149,7 +149,11 @@ namespace PlatformServer.Chat
             }
         }
 
-        public void HandleCommand(long userId, string commandText)
+        /// <summary>
+        /// passwordChecked: a JOIN the platform let through after its own room password check, so the channel key is not
+        /// compared (and an unknown channel is left to the joiner's own JOIN).
+        /// </summary>
+        public void HandleCommand(long userId, string commandText, bool passwordChecked = false)
         {
             ChatCommand command = JsonSerializer.Deserialize<ChatCommand>(commandText, JsonOptions);
             string channelName = (command.Channel ?? "").ToLowerInvariant();
@@ -161,7 +165,7 @@ namespace PlatformServer.Chat
                 switch (type)
                 {
                     case "JOIN":
-                        Join(userId, channelName, command, maxPlayers);
+                        Join(userId, channelName, command, maxPlayers, passwordChecked);
                         break;
                     case "PART":
                         Leave(channelName, userId, "part");
@@ -261,7 +265,7 @@ namespace PlatformServer.Chat
             }
         }
 
-        private void Join(long userId, string channelName, ChatCommand command, int maxPlayers)
+        private void Join(long userId, string channelName, ChatCommand command, int maxPlayers, bool passwordChecked)
         {
             ChatUser user = User(userId);
             user.Name = command.Param(2) ?? user.Name;
@@ -270,10 +274,14 @@ namespace PlatformServer.Chat
             string password = command.Param(1) ?? "";
             if (!channels.TryGetValue(channelName, out ChatChannel channel))
             {
+                if (passwordChecked)
+                {
+                    return;
+                }
                 channel = new ChatChannel { Password = password, HostId = userId };
                 channels[channelName] = channel;
             }
-            else if (channel.Password != password)
+            else if (!passwordChecked && channel.Password != password)
             {
                 ToUser(userId, "passwordError", channelName, null);
                 return;

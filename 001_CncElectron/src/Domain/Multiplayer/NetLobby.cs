@@ -342,6 +342,9 @@ namespace CncElectron.Domain.Multiplayer
                 MapSha1 = map.SHA1,
                 IsLadder = false
             };
+            // 建房所用地图即最近使用的地图（"sha1,模式,版本"），建房页由 GetLastUseMap 读回
+            UserIniSettings.Instance.LastUseMap.Value = $"{creatRoom.mapSha1},{creatRoom.model},{creatRoom.gameVersion}";
+            UserIniSettings.Instance.SaveSettings();
             WindowManager.Initialize().SendToRenderer(ChannelMsgType.join_result, JoinRoomInfo, false);
             return true;
         }
