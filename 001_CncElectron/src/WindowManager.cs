@@ -1183,7 +1183,6 @@ namespace CncElectron
                         isMatching = false;
                         break;
                     case MatchIngOperateEnum.ACCEPT:
-                        response = GameApiComponent.ConfirmCreatedMatching(true);
                         //this times will not be version
                         Action process = null;
                         process = async () =>
@@ -1194,6 +1193,8 @@ namespace CncElectron
                         LoadingProcess.Instance().netLobby.ShowGameRoom -= process;
                         LoggerHelp.Debug("ProcessGameMatchIng监听process事件");
                         LoadingProcess.Instance().netLobby.ShowGameRoom += process;
+                        // listen first: the last confirmation opens the room before its reply comes back
+                        response = GameApiComponent.ConfirmCreatedMatching(true);
                         break;
                     case MatchIngOperateEnum.DENIED:
                         response = GameApiComponent.ConfirmCreatedMatching(false);

@@ -251,8 +251,9 @@ namespace CncElectron.Domain
             bool result = CheckGameHashStatus();
             // On a mismatch only the spawner, extensions and -spawn entries are re-extracted, in
             // the background. This call still returns false.
+            Task repair = Task.CompletedTask;
             if (!result) {
-                Task.Run(() => {
+                repair = Task.Run(() => {
                     ExtractZipFile(ProgramConstants.GetGameFileResourcePath(), ProgramConstants.GamePath,true);
                     if (isDelay) {
                         Thread.Sleep(TimeSpan.FromSeconds(5));
@@ -266,8 +267,9 @@ namespace CncElectron.Domain
             // Runs on every call that gets past the path and readiness checks, whatever the hash
             // result. Files in the top level of the game folder are moved, overwriting, into the
             // copy folder unless they have an ignored extension or are in GameRelatedFiles. A file
-            // that fails is logged and the loop goes on.
-            Task.Run(() => {
+            // that fails is logged and the loop goes on. It waits for the repair, whose extraction
+            // writes temporary files there.
+            repair.ContinueWith(_ => {
                 var files = Directory.GetFiles(ProgramConstants.GamePath);
                 var status = false;
                 foreach (var filePath in files)

@@ -26,7 +26,8 @@
 //     BAN        [channel, mode, mask]: host only; mode to the channel.
 //     NOTICE     [channel, text]: notice to the channel.
 //     PRIVATE    [noticeType, text]: chat to the channel.
-//   A text that reaches the platform over HTTP (noticeMsg) is handled as if its user sent it here.
+//   A text that reaches the platform over HTTP (noticeMsg) is handled as if its user sent it here, but for
+//   join-room's JOIN, which leaves the channel to the joiner's own JOIN (HandleCommand).
 // Server -> client
 //   MESSAGE      destination, subscription, message-id, content-type:application/json; body a
 //                UserEventDTO {"event","destination" (the channel),"body","timestamp" (seconds)}.
@@ -150,8 +151,9 @@ namespace PlatformServer.Chat
         }
 
         /// <summary>
-        /// passwordChecked: a JOIN the platform let through after its own room password check, so the channel key is not
-        /// compared (and an unknown channel is left to the joiner's own JOIN).
+        /// passwordChecked: a JOIN the platform let through after its own room password check. The channel part is left to
+        /// the joiner's own JOIN, sent with the channel key once it listens to the channel, so the members' answers to the
+        /// join reach it.
         /// </summary>
         public void HandleCommand(long userId, string commandText, bool passwordChecked = false)
         {
@@ -165,7 +167,10 @@ namespace PlatformServer.Chat
                 switch (type)
                 {
                     case "JOIN":
-                        Join(userId, channelName, command, maxPlayers, passwordChecked);
+                        if (!passwordChecked)
+                        {
+                            Join(userId, channelName, command, maxPlayers);
+                        }
                         break;
                     case "PART":
                         Leave(channelName, userId, "part");
@@ -265,7 +270,7 @@ namespace PlatformServer.Chat
             }
         }
 
-        private void Join(long userId, string channelName, ChatCommand command, int maxPlayers, bool passwordChecked)
+        private void Join(long userId, string channelName, ChatCommand command, int maxPlayers)
         {
             ChatUser user = User(userId);
             user.Name = command.Param(2) ?? user.Name;
@@ -274,14 +279,10 @@ namespace PlatformServer.Chat
             string password = command.Param(1) ?? "";
             if (!channels.TryGetValue(channelName, out ChatChannel channel))
             {
-                if (passwordChecked)
-                {
-                    return;
-                }
                 channel = new ChatChannel { Password = password, HostId = userId };
                 channels[channelName] = channel;
             }
-            else if (!passwordChecked && channel.Password != password)
+            else if (channel.Password != password)
             {
                 ToUser(userId, "passwordError", channelName, null);
                 return;

@@ -55,7 +55,7 @@ namespace CncElectron.Tests.Hall
             File.WriteAllText(Path.Combine(game, "stray.exe"), "");
 
             Assert.False((bool)client.Get("Hall/StartMatchIng")["success"]);
-            Client.WaitUntil(() => File.ReadAllText(extensions) == original && File.Exists(Path.Combine(game, "GameFileCopy", "stray.exe")), 30, "repair of the game folder");
+            Client.WaitUntil(() => File.Exists(extensions) && File.ReadAllText(extensions) == original && File.Exists(Path.Combine(game, "GameFileCopy", "stray.exe")), 30, "repair of the game folder");
             Assert.True(File.Exists(Path.Combine(game, "Spawn", "gamemd-spawn.dll")));
             Client.WaitUntil(() => (int)client.Get("Hall/StartMatchIng")["errorCode"] != 0, 30, "the repaired folder passing the check and reaching the platform");
         }

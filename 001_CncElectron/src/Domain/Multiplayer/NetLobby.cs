@@ -1027,8 +1027,9 @@ namespace CncElectron.Domain.Multiplayer
                 {
                     // A new room from a sender who already hosts rooms means the older ones are
                     // stale; each is marked dissolved on the server and removed here. A failure on
-                    // one does not stop the others.
-                    var alreadyRoomNos = gameListManager.getRepeatRoom(e.SenderId);
+                    // one does not stop the others. This room itself is not one of them, though a
+                    // broadcast of it handled at the same time may have just listed it.
+                    var alreadyRoomNos = gameListManager.getRepeatRoom(e.SenderId).FindAll(a => a != roomNo);
                     if (alreadyRoomNos != null && alreadyRoomNos.Count > 0)
                     {
                         foreach (var item in alreadyRoomNos)
