@@ -165,6 +165,7 @@ namespace CncElectron
                     {
                         Electron.Dialog.ShowErrorBox("启动错误", "启动了多个客户端");
                         Electron.App.Exit();
+                        return;
                     }
                     // Initialization runs only after the single-instance check so a second copy
                     // does not initialize before exiting.

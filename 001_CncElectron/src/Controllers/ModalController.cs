@@ -265,12 +265,7 @@ namespace CncElectron.Controllers
                     }
                 }
                 
-                // WIDESCREEN is the parameter default and is never stored, so passing it or
-                // omitting it leaves the saved mode unchanged.
-                if (windowMode != GameWindowModeEnum.WIDESCREEN)
-                {
-                    UserIniSettings.Instance.GameWindowMode.Value = (int) windowMode;
-                }
+                UserIniSettings.Instance.GameWindowMode.Value = (int) windowMode;
 
                 bool scoreScreen = UserIniSettings.Instance.SkipScoreScreen.Value;
                 if (scoreScreen != skipScoreScreen)

@@ -46,6 +46,9 @@ namespace CncElectron.Tests.Settings
             Assert.Equal(("1280x720", "WINDOWED", true, true, 8, false), ((string)settings["gameScreen"], (string)settings["windowModel"], (bool)settings["skipScoreScreen"], (bool)settings["clicktorOpen"], (int)settings["clickCounts"], (bool)settings["singleCpu"]));
             Assert.Equal((0.3, 0.4, 1.0), ((double)settings["soundVolume"], (double)settings["voiceVolume"], (double)settings["scoreVolume"]));
             Assert.Contains("ScreenWidth=1280", File.ReadAllText(Path.Combine((string)settings["gamePath"], "RA2MD.ini")));
+
+            Assert.True((bool)client.Get("Modal/SetGameSettings?gameScreen=1280x720&windowMode=0")["success"]);
+            Assert.Equal("WIDESCREEN", (string)client.Get("Modal/GetGameSettings")["windowModel"]);
         }
 
         [Fact]

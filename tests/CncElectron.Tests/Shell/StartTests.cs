@@ -27,6 +27,8 @@ namespace CncElectron.Tests.Shell
             Client second = platform.StartClient(lockFolder: lockFolder);
             second.WaitForOutput("held by another process");
             Client.WaitUntil(() => second.HasExited, 30, "second copy exits");
+            Assert.Contains("启动状态：False", second.Log());
+            Assert.DoesNotContain("启动参数", second.Log());
             Assert.False(first.HasExited);
         }
     }

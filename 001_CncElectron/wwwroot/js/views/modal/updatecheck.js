@@ -7,7 +7,9 @@
         $('#update').hidden = u.status !== 1;
     });
     app.on('DataTransmission', function (d) {
-        $('#progress').textContent = d.nowPercentage + '%';
+        if (d.nowPercentage != null) {
+            $('#progress').textContent = d.nowPercentage + '%';
+        }
     });
     $('#update').addEventListener('click', function () {
         app.send('CheckOrUpdate', { status: '1' });
