@@ -1120,7 +1120,13 @@ namespace CncElectron
                 //html2txt
                 var message = UniversalUtil.Html2Text(msg.Message);
                 WebNoticeType noticeType = (WebNoticeType)(msg.NoticeType > 1 ? msg.NoticeType : 1);
-                LoadingProcess.Instance().netLobby.gameLobby.SendChatMessage(message, noticeType);
+                var netLobby = LoadingProcess.Instance().netLobby;
+                if (!netLobby.isInGameRoom)
+                {
+                    GameApiComponent.SendChat(netLobby.LobbyChannelName, message, (int)noticeType, false);
+                    return;
+                }
+                netLobby.gameLobby.SendChatMessage(message, noticeType);
             }
             catch (Exception ex)
             {

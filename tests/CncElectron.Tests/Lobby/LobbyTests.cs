@@ -1,10 +1,7 @@
 using System;
-using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
 using ClientCore;
 using CncElectron.Tests.Fixture;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,34 +17,18 @@ namespace CncElectron.Tests.Lobby
             this.platform = platform;
         }
 
-        /// <summary>
-        /// What GameApiComponent.SendChat posts, as the given user.
-        /// </summary>
-        private void SendChat(long userId, string channelName, string msg)
-        {
-            using (var http = new HttpClient())
-            {
-                var request = new HttpRequestMessage(HttpMethod.Post, platform.PlatformUrl + "battlecenter/redwar/room/v1/send-chat")
-                {
-                    Content = new StringContent(JsonConvert.SerializeObject(new { inRoom = false, channelName, msg, atMe = false, sender = "Bob", noticeType = 1 }), Encoding.UTF8, "application/json")
-                };
-                request.Headers.Add("access_token", userId.ToString());
-                http.Send(request).EnsureSuccessStatusCode();
-            }
-        }
-
         [Fact]
-        public void LobbyChatOnTheMainChannelReachesTheRenderer()
+        public void LobbyChatFromTheHallReachesTheOthersHall()
         {
             Client main = platform.Main;
             string text = "hello " + Guid.NewGuid();
-            SendChat(platform.Second.UserId, "#cncnet-yr-games", "wrong channel " + text);
-            SendChat(platform.Second.UserId, "#cncnet-yr", text);
-
-            JToken chat = main.Main.Next(ChannelMsgType.lobby_chat_message, a => (string)a["msg"] == text);
-            Assert.Equal(1002, (long)chat["userId"]);
-            Assert.Equal("Bob", (string)chat["userName"]);
-            Assert.False(main.Main.Has(ChannelMsgType.lobby_chat_message, a => (string)a["msg"] == "wrong channel " + text));
+            using (Page hall = platform.Second.OpenPage("/Hall/Index"))
+            {
+                hall.Send(ChannelMsgType.SendChat, new { msg = text, noticeType = 0 });
+                JToken chat = main.Main.Next(ChannelMsgType.lobby_chat_message, a => (string)a["msg"] == text);
+                Assert.Equal(1002, (long)chat["userId"]);
+                Assert.Equal("Bob", (string)chat["userName"]);
+            }
         }
 
         [Fact]

@@ -140,6 +140,10 @@
     app.on('lobby_chat_message', function (m) {
         $('#chat').insertAdjacentHTML('beforeend', '<li>' + app.esc(m.userName) + ': ' + app.esc(m.msg) + '</li>');
     });
+    click('#send', function () {
+        app.send('SendChat', { msg: $('#msg').value, noticeType: 0 });
+        $('#msg').value = '';
+    });
     app.on('UpdateNetworkInfo', function (n) {
         $('#net').textContent = 'Ping ' + n.tunnelPing + ' ms, loss ' + n.tunnelPkLose + ', server ' + n.serverStatus + ' ms, socket ' + n.wsStatus;
     });
@@ -149,7 +153,8 @@
             app.show('createroom', '/Modal/UpdateCheck', 420, 260);
         }
     });
-    click('#modify', function () {
+    $('#user').addEventListener('submit', function (e) {
+        e.preventDefault();
         app.send('ModifyUserInfo', { nickName: $('#nick').value, avatar: $('#avatar').value });
     });
     $('#active').addEventListener('change', function () {
