@@ -77,11 +77,6 @@ namespace ClientCore.FileUtils
             SetStringValue(section, key, value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public void SetBooleanValue(string section, string key, bool value)
-        {
-            SetStringValue(section, key, value ? "True" : "False");
-        }
-
         public void WriteIniFile()
         {
             WriteIniFile(filePath);

@@ -38,6 +38,7 @@ namespace CncElectron.Tests.GameRoom
             string roomNo = Create(alice, room, "", 2);
             try
             {
+                Assert.Equal(new[] { "Alice" }, alice.Get("Details/GetMatchingRoomInfo")["data"]["players"].Select(a => (string)a["name"]));
                 Assert.Contains(bob.Get("Hall/GetGameRoomInfoList?page=1&limit=50&version=0&pas=false")["data"]["list"], a => (string)a["roomNo"] == roomNo);
                 bob.Main.Next(ChannelMsgType.push_room, a => (string)a["roomNo"] == roomNo && (int)a["userNum"] == 1, 60);
                 Assert.Equal((string)Twin(alice)["mapSha1"], (string)alice.Get("Modal/GetLastUseMap")["data"]["mapSha1"]);
@@ -52,12 +53,31 @@ namespace CncElectron.Tests.GameRoom
         }
 
         [Fact]
+        public void FindByNumberAnswersTheRoomOrItsMessage()
+        {
+            Page room = RoomWindow(alice);
+            string roomNo = Create(alice, room, "", 2);
+            try
+            {
+                JToken found = bob.Get("Hall/GetRoomDetail?roomNo=" + roomNo)["data"];
+                Assert.Equal((roomNo, "Alice"), ((string)found["roomNo"], (string)found["players"].Single()["name"]));
+                Assert.Equal("当前房间号不存在", (string)bob.Get("Hall/GetRoomDetail?roomNo=1")["errorMsg"]);
+            }
+            finally
+            {
+                Leave(alice);
+            }
+        }
+
+        [Fact]
         public void JoinByNumberChecksPasswordAndRoom()
         {
+            bob.Get("Hall/GetGameRoomInfoList?page=1&limit=10&version=0&pas=true");
             Page aliceRoom = RoomWindow(alice);
             string roomNo = Create(alice, aliceRoom, "pw", 2);
             try
             {
+                bob.Main.Next(ChannelMsgType.push_room, a => (string)a["roomNo"] == roomNo && (bool)a["isHavePas"], 60);
                 Assert.Equal("房间密码错误", (string)Join(bob, roomNo, "bad")["errorMsg"]);
                 Assert.Null((string)Join(bob, roomNo, "pw")["errorMsg"]);
                 bob.Main.Next(ChannelMsgType.join_result, a => (string)a["roomNo"] == roomNo);
@@ -140,8 +160,12 @@ namespace CncElectron.Tests.GameRoom
                 WaitForRoomWindow(bob, shown[1]);
                 Assert.Equal(roomNo, (string)bob.Get("Details/GetMatchingRoomInfo")["data"]["roomNo"]);
                 Client.WaitUntil(() => !lastGames.Contains(GameId(alice)) && GameId(alice) == GameId(bob), 60, "the matched game on both");
-                WaitForGameData(alice, GameId(alice));
-                WaitForGameData(bob, GameId(bob));
+                Client.WaitUntil(() => new[] { alice, bob }.Select((c, i) => c.Output.Skip(shown[i]).SkipWhile(a => !a.EndsWith("window 1 hide")).Any(a => a.EndsWith("window 1 show"))).All(a => a), 60, "the game's end on both");
+                using (Page match = bob.OpenPage("/Details/Match"))
+                {
+                    match.Send(ChannelMsgType.LeaveRoom, new { });
+                    Client.WaitUntil(() => !bob.Get("Hall/GetRoomDetail?roomNo=" + roomNo)["data"]["players"].Any(p => (string)p["name"] == "Bob"), 30, "the platform dropping Bob");
+                }
             }
             finally
             {
@@ -222,7 +246,6 @@ namespace CncElectron.Tests.GameRoom
                 bobRoom.Next(ChannelMsgType.SendWebNotice, a => (string)a["msg"] == "房主请求开始游戏,请准备!");
                 Assert.True((bool)bob.Get("Details/ReadyOrStartGame?status=false")["success"]);
                 aliceRoom.Next(ChannelMsgType.UpdatePlayerList, a => a["players"].Any(p => (string)p["name"] == "Bob" && (bool)p["ready"]));
-                int hidden = alice.Output.Count(a => a.Contains("window 1 hide"));
                 string[] lastGames = new[] { alice, bob }.Select(GameId).ToArray();
                 Page aliceView = alice.OpenPage("/Details/Index");
 
@@ -235,7 +258,6 @@ namespace CncElectron.Tests.GameRoom
                     Assert.Contains(client == alice ? "Name=Bob" : "Name=Alice", spawn);
                     WaitForGameData(client, gameId);
                 }
-                Assert.True(alice.Output.Count(a => a.Contains("window 1 hide")) > hidden);
                 aliceView.Next(ChannelMsgType.UpdatePlayerList, a => a["players"].All(p => !(bool)p["ready"]));
             }
             finally

@@ -24,7 +24,7 @@ namespace CncElectron.Tests.Hall
         [Fact]
         public void GameTestRunsTheGameAndKeepsTheReadyFlags()
         {
-            Client client = platform.StartClient(NewGame());
+            Client client = platform.StartClient(NewGame(), settings: "GameWindowMode=2");
             Page page = client.Main;
 
             client.Get("Hall/GameTest");
@@ -36,6 +36,7 @@ namespace CncElectron.Tests.Hall
             result = page.Next(ChannelMsgType.READY_CHECK);
             Assert.True((bool)result["gameMd"] && (bool)result["hashStatus"] && (bool)result["isAres"]);
             Assert.True((bool)client.Get("Hall/GetReadyInfo")["aresReadyCheckStatus"]);
+            Assert.Contains("-SPAWN -ARES -WIN", client.Log());
 
             Client none = platform.StartClient();
             none.Get("Hall/GameTest");

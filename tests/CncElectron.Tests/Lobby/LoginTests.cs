@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using ClientCore;
 using CncElectron.Tests.Fixture;
 using Newtonsoft.Json.Linq;
@@ -57,9 +58,10 @@ namespace CncElectron.Tests.Lobby
         }
 
         [Fact]
-        public void GetOSAnswersWithWhatWmiGives()
+        public void GetOSAnswersItsThreeFieldsWithWhatWmiGives()
         {
-            JToken os = platform.Main.Get("Login/GetOS");
+            var os = (JObject)platform.Main.Get("Login/GetOS");
+            Assert.Equal(new[] { "os", "cpu", "memory" }, os.Properties().Select(a => a.Name));
             Assert.Equal(OperatingSystem.IsWindows(), os["os"].Type == JTokenType.String);
         }
 

@@ -38,8 +38,7 @@ namespace CncElectron.Tests.Replays
         }
 
         /// <summary>
-        /// A client of its own: each replay leaves its clean-up on every later game exit, which would remove the files
-        /// of a local replay set up on the same client right after.
+        /// A client of its own: the spawn.ini written here stays in its own game folder, apart from the shared players' games.
         /// </summary>
         [Fact]
         public void ServerReplayPointsSpawnIniAtTheAssignedServerAndStartsTheGame()

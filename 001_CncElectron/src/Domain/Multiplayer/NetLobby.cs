@@ -52,6 +52,8 @@ namespace CncElectron.Domain.Multiplayer
 
         private Channel currentChatChannel;
 
+        public string LobbyChannelName => currentChatChannel?.ChannelName;
+
         public bool isInitialize = false;
 
         private CancellationTokenSource gameCheckCancellation;
@@ -323,8 +325,11 @@ namespace CncElectron.Domain.Multiplayer
             LoggerHelp.Info($"creat room :{channelName} success,map name:{creatRoom.mapName}");
 
             LoggerHelp.Debug("GameCreated CheckGameOption:" + JsonConvert.SerializeObject(gameLobby.CheckGameOption.OptionInfos));
+            List<PlayerInfo> players = gameLobby.GetPlayers();
             JoinRoomInfo = new GameRoomInfo()
             {
+                Players = players,
+                UserNum = players.Count,
                 RoomNo = roomNo,
                 MapName = creatRoom.mapName,
                 MapPreviewBase64 = "",
@@ -1093,12 +1098,6 @@ namespace CncElectron.Domain.Multiplayer
                     {
                         LoggerHelp.Error($"process roomnos error: {exception}");
                     }
-                }
-
-                // Passworded rooms are tracked locally but never pushed here.
-                if (passworded)
-                {
-                    return;
                 }
 
                 WindowManager.Initialize().SendToRenderer(ChannelMsgType.push_room, gameRoomInfo, true);

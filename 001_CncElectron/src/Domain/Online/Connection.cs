@@ -13,8 +13,11 @@ using Newtonsoft.Json.Linq;
 namespace CncElectron.Domain.Online
 {
     /// <summary>
-    /// The chat connection: STOMP 1.2 frames over one WebSocket to Config.wsUrl, as the header of
-    /// the platform stand-in's ChatHub.cs describes them.
+    /// The chat connection: STOMP 1.2 frames over one WebSocket to Config.wsUrl. It sends CONNECT
+    /// with the login headers and the player's name, avatar and custom field, SUBSCRIBE to
+    /// /user/queue/events and to /topic/&lt;channel&gt; for each joined channel, UNSUBSCRIBE, and
+    /// each command as the JSON body of a SEND to /app/command; it reads MESSAGE frames whose
+    /// body is a UserEventDTO (event, destination, body, timestamp).
     /// </summary>
     public class Connection : IDisposable
     {

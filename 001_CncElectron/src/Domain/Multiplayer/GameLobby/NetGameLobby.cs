@@ -445,6 +445,11 @@ namespace CncElectron.Domain.Multiplayer.GameLobby
 
         #region 选项与地图
 
+        public List<PlayerInfo> GetPlayers()
+        {
+            return Copy(players);
+        }
+
         public List<GameOptionInfo> GetGameOptions()
         {
             return CheckGameOption.OptionInfos;

@@ -44,8 +44,8 @@
 
     function readyOrStart(status) {
         app.get('/Details/ReadyOrStartGame', { status: status }).then(function (r) {
-            if (!r.success) {
-                app.notice(r.errorMsg || 'Failed');
+            if (!r.success && r.errorMsg) {
+                app.notice(r.errorMsg);
             }
         });
     }
@@ -98,7 +98,13 @@
         app.send('LeaveRoom');
         app.send('CloseLobby', { window: 'createroom' });
     });
-    app.get('/Details/GetMatchingRoomInfo').then(function (r) {
-        showRoom(r.data);
-    });
+    (function load() {
+        app.get('/Details/GetMatchingRoomInfo').then(function (r) {
+            if (r.data) {
+                showRoom(r.data);
+            } else {
+                setTimeout(load, 500);
+            }
+        });
+    })();
 })();

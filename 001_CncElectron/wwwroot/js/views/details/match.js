@@ -1,4 +1,4 @@
-// The matched room: its map and players, ready and start.
+// The matched room: its map and players, ready and start, leave.
 (function () {
     var $ = app.$;
 
@@ -18,8 +18,8 @@
 
     function readyOrStart(status) {
         app.get('/Details/ReadyOrStartGame', { status: status }).then(function (r) {
-            if (!r.success) {
-                app.notice(r.errorMsg || 'Failed');
+            if (!r.success && r.errorMsg) {
+                app.notice(r.errorMsg);
             }
         });
     }
@@ -33,6 +33,10 @@
     });
     $('#start').addEventListener('click', function () {
         readyOrStart(true);
+    });
+    $('#leave').addEventListener('click', function () {
+        app.send('LeaveRoom');
+        app.send('CloseLobby', { window: 'createroom' });
     });
     app.get('/Details/GetMatchingRoomInfo').then(function (r) {
         showRoom(r.data);
