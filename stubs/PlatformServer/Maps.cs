@@ -43,7 +43,7 @@ namespace PlatformServer
 
         /// <summary>
         /// The seed's maps: each gets its map text, an archive holding it (password from its SHA1) and a preview. The SHA1 is
-        /// the map text's, unless the seed fixes one (the client's fallback map, whose SHA1 no text of ours can have).
+        /// the map text's, as the client hashes the downloaded file.
         /// </summary>
         private void MakeMaps()
         {
@@ -54,7 +54,7 @@ namespace PlatformServer
                 var entry = new MapEntry
                 {
                     Id = maps.Count + 1,
-                    Sha1 = seedMap.Sha1 ?? Utilities.CalculateSha1ForString(text),
+                    Sha1 = Utilities.CalculateSha1ForString(text),
                     Name = seedMap.Name,
                     Author = seedMap.Author,
                     Description = seedMap.Description,

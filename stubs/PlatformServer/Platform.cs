@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
 using PlatformServer.Chat;
+using ReplayCore.Services;
 
 namespace PlatformServer
 {
@@ -18,7 +20,8 @@ namespace PlatformServer
         private readonly Seed seed;
         private readonly List<object> netDelays = new List<object>();
         private readonly Dictionary<int, int> collects = new Dictionary<int, int>();
-        private readonly HashSet<(long UserId, string GameId)> replayAssignments = new HashSet<(long, string)>();
+        private readonly Dictionary<(long UserId, string GameId), List<short>> replayAssignments = new Dictionary<(long, string), List<short>>();
+        private bool replayRelayStarted;
         private int lastUploadId;
 
         public Platform(Seed seed, string filesPath)
@@ -181,8 +184,9 @@ namespace PlatformServer
                 }
                 lock (locker)
                 {
-                    replayAssignments.Add((call.UserId, seed.Replay.GameId));
-                    return Reply.Ok(TunnelAssignment(call, seed.Replay.Port, uids));
+                    var assignment = JObject.FromObject(TunnelAssignment(call, seed.Replay.Port, uids));
+                    replayAssignments[(call.UserId, seed.Replay.GameId)] = assignment["solt"].Select(a => (short)a["solt"]).ToList();
+                    return Reply.Ok(assignment);
                 }
             });
 
@@ -194,9 +198,31 @@ namespace PlatformServer
                     {
                         return Reply.Fail(4001, "回放不存在或已过期");
                     }
-                    return replayAssignments.Contains((call.UserId, seed.Replay.GameId)) ? Reply.Ok(replayPacketCount) : Reply.Fail(4002, "请先分配回放服务器");
+                    if (!replayAssignments.TryGetValue((call.UserId, seed.Replay.GameId), out List<short> slots))
+                    {
+                        return Reply.Fail(4002, "请先分配回放服务器");
+                    }
+                    StartReplayRelay(slots);
+                    return Reply.Ok(replayPacketCount);
                 }
             });
+        }
+
+        /// <summary>
+        /// Serves the recording to the assigned viewers on the replay port through ReplayCore, as the client's local replay
+        /// does; a relay already running is cleaned first, so every viewing gets a fresh one.
+        /// </summary>
+        private void StartReplayRelay(List<short> slots)
+        {
+            var manager = GlobalReplayManager.Initialize();
+            if (replayRelayStarted)
+            {
+                manager.Clean();
+            }
+            manager.RefreshData(Path.Combine(FilesPath, "relay", seed.Replay.GameId + ".bin"), Path.Combine(FilesPath, "relay", "spawn.ini"));
+            slots.ForEach(manager.AddRequestTable);
+            manager.Init(seed.Replay.Port);
+            replayRelayStarted = true;
         }
     }
 }

@@ -56,7 +56,6 @@ namespace PlatformServer
     {
         public string Name { get; set; }
         public string Author { get; set; }
-        public string Sha1 { get; set; }
         public List<string> Modes { get; set; }
         public int MaxPlayers { get; set; }
         public List<string> Labels { get; set; }
@@ -118,7 +117,8 @@ namespace PlatformServer
 
         /// <summary>
         /// The game archive, one update package per version (a text file naming the version), and the replay: its archive
-        /// (spawn.ini and spawnmap.ini, password from the game id) at replay/{gameId}.zip and its game-bin at {date}/{gameId}.zip.
+        /// (spawn.ini and spawnmap.ini, password from the game id) at replay/{gameId}.zip, its game-bin at {date}/{gameId}.zip,
+        /// and the recording and spawn.ini that the replay center's relay reads under relay/.
         /// </summary>
         private void MakeFiles()
         {
@@ -141,7 +141,11 @@ namespace PlatformServer
                 ["spawn.ini"] = Encoding.UTF8.GetBytes(spawn.ToString()),
                 ["spawnmap.ini"] = Encoding.UTF8.GetBytes(MapText(seed.Maps.Find(a => a.Name == replay.Map)))
             });
-            SaveZip($"{replay.Date}/{replay.GameId}.zip", null, new Dictionary<string, byte[]> { [replay.GameId + ".bin"] = Recording(replay) });
+            byte[] recording = Recording(replay);
+            SaveZip($"{replay.Date}/{replay.GameId}.zip", null, new Dictionary<string, byte[]> { [replay.GameId + ".bin"] = recording });
+            Directory.CreateDirectory(Path.Combine(FilesPath, "relay"));
+            File.WriteAllBytes(Path.Combine(FilesPath, "relay", replay.GameId + ".bin"), recording);
+            File.WriteAllText(Path.Combine(FilesPath, "relay", "spawn.ini"), spawn.ToString());
         }
 
         /// <summary>

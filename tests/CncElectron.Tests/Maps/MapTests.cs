@@ -96,8 +96,7 @@ namespace CncElectron.Tests.Maps
             JToken got = client.Get($"Hall/GetMap?mapSha1={sha1}&model=Battle&gameVersion=1")["data"];
             Assert.Equal((true, "Battle", 1), ((bool)got["isDownload"], (string)got["lastModel"], (int)got["gameVersion"]));
             Assert.False((bool)client.Get("Hall/GetMap?mapSha1=unknown&model=Battle&gameVersion=0")["success"]);
-            JToken last = client.Get("Modal/GetLastUseMap")["data"];
-            Assert.Equal(("Arena Battle", "Battle"), ((string)last["name"], (string)last["lastModel"]));
+            Assert.Equal(JValue.CreateNull(), client.Get("Modal/GetLastUseMap")["data"]);
 
             Assert.True((bool)client.Get($"Modal/ReportMapInfo?mapId={duel["id"]}&reasonId=1")["success"]);
             Assert.Equal(1, (int)client.Get("Hall/ApplyToAuthor?reason=I%20make%20maps&qq=1")["data"]["status"]);

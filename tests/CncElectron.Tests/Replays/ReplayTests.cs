@@ -50,7 +50,7 @@ namespace CncElectron.Tests.Replays
             File.WriteAllText(spawn, "[Settings]\nName=Erin\n\n[Other1]\nName=Bob\nPort=2\n");
 
             client.Main.Send(ChannelMsgType.GameReplay, new { name = "900001" });
-            client.WaitForOutput("replayed packets: 0");
+            client.WaitForOutput("replayed packets: 10");
             var ini = new IniFile(spawn);
             Assert.Equal("127.0.0.1", ini.GetStringValue("Tunnel", "Ip", ""));
             Assert.Equal(50100, ini.GetIntValue("Tunnel", "Port", 0));

@@ -8,8 +8,10 @@
 
     function loadMaps() {
         app.get('/Modal/GetMaps', { page: 1, limit: 50, model: $('#mode').value }).then(function (list) {
-            var mode = $('#mode').value;
-            maps = (last && (last.models || []).indexOf(mode) >= 0 ? [last] : []).concat(list.map(function (m) {
+            var mode = $('#mode').value, first = last && (last.models || []).indexOf(mode) >= 0 ? [last] : [];
+            maps = first.concat(list.filter(function (m) {
+                return !first.length || m.shA1 !== last.mapSha1;
+            }).map(function (m) {
                 return { name: m.name, mapSha1: m.shA1, imageUrl: '' };
             }));
             $('#map').innerHTML = maps.map(function (m, i) {
