@@ -9,6 +9,7 @@ using ElectronNET.API.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -49,12 +50,12 @@ namespace CncElectron
         /// <summary>
         /// send to web Queue
         /// </summary>
-        private Queue<SendToWebInfo> SenderToWebQueue = new Queue<SendToWebInfo>();
+        private ConcurrentQueue<SendToWebInfo> SenderToWebQueue = new ConcurrentQueue<SendToWebInfo>();
         /// <summary>
         /// send to web major Queue
         /// major type : update player list, join game, quick join game
         /// </summary>
-        private Queue<SendToWebInfo> MajorSenderToWebQueue = new Queue<SendToWebInfo>();
+        private ConcurrentQueue<SendToWebInfo> MajorSenderToWebQueue = new ConcurrentQueue<SendToWebInfo>();
         /// <summary>
         /// last quick join info
         /// </summary>
@@ -97,14 +98,14 @@ namespace CncElectron
                 {
                     if (SenderToWebQueue.Count > 0 && ProgramConstants.BridgeSuccess && UniversalUtil.GetUtcTime() - lastHeart < heartTimeOut)
                     {
-                        SendToWebInfo temp = SenderToWebQueue.Dequeue();
+                        SenderToWebQueue.TryDequeue(out SendToWebInfo temp);
                         Electron.IpcMain.Send(temp.browserWindow, temp.channel, temp.sendChannelMsg);
                     }
                     if (SenderToWebQueue.Count > 200)
                     {
                         if (!ProgramConstants.BridgeSuccess || UniversalUtil.GetUtcTime() - lastHeart > heartTimeOut)
                         {
-                            SenderToWebQueue.Dequeue();
+                            SenderToWebQueue.TryDequeue(out _);
                         }
                     }
                 }
@@ -126,14 +127,14 @@ namespace CncElectron
                 {
                     if (MajorSenderToWebQueue.Count > 0 && ProgramConstants.BridgeSuccess && UniversalUtil.GetUtcTime() - lastHeart < heartTimeOut)
                     {
-                        SendToWebInfo temp = MajorSenderToWebQueue.Dequeue();
+                        MajorSenderToWebQueue.TryDequeue(out SendToWebInfo temp);
                         Electron.IpcMain.Send(temp.browserWindow, temp.channel, temp.sendChannelMsg);
                     }
                     if (MajorSenderToWebQueue.Count > 200)
                     {
                         if (!ProgramConstants.BridgeSuccess || UniversalUtil.GetUtcTime() - lastHeart > heartTimeOut)
                         {
-                            MajorSenderToWebQueue.Dequeue();
+                            MajorSenderToWebQueue.TryDequeue(out _);
                         }
                     }
                 }
@@ -632,7 +633,7 @@ namespace CncElectron
                     window = Electron.WindowManager.BrowserWindows.Where(a => a.Id == id).Single();
                     if (window != null)
                     {
-                        window.SetParentWindow(window);
+                        window.SetParentWindow(null);
                     }
                 }
             }
@@ -874,7 +875,6 @@ namespace CncElectron
                     showTask = ShowModel(joinGameInfo, true);
                 }
                 var versionTask = GameApiComponent.VersionValidateAsync();
-                bool isSuccess = LoadingProcess.Instance().netLobby.JoinGameByRoomNo(joinGameInfo.GameRoomNo, joinGameInfo.Password, out string error);
               
                 if (versionValidate)
                 {
@@ -887,6 +887,8 @@ namespace CncElectron
                         return response;
                     }
                 }
+                // The room is joined only once the version has passed.
+                bool isSuccess = LoadingProcess.Instance().netLobby.JoinGameByRoomNo(joinGameInfo.GameRoomNo, joinGameInfo.Password, out string error);
                 if (showTask != null)
                 {
                     await showTask;

@@ -66,17 +66,17 @@ namespace CncElectron.Controllers
                 }
             }
 
-            // After the wait the net lobby may still be null. The map loop below dereferences it
-            // only when the rule call succeeds and the game files pass their check.
+            // After the wait the net lobby may still be null; the maps then keep the IsDownload
+            // values they came with, as when the game files fail their check.
             var apiResponse = GameApiComponent.GetGameRule(new { type, ladder });
             if (apiResponse.Success && apiResponse.Data != null)
             {
                 GameVerIficate gameVerIficate = GameVerIficate.Initialize();
                 var gameRuleMaps = apiResponse.Data.Maps;
 
-                // Maps are marked only when the game files pass. Otherwise each IsDownload keeps
-                // the value it came with from the API.
-                if (gameVerIficate.CheckGameFile(ProgramConstants.GamePath))
+                // Maps are marked only when the net lobby exists and the game files pass. Otherwise
+                // each IsDownload keeps the value it came with from the API.
+                if (LoadingProcess.Instance().netLobby != null && gameVerIficate.CheckGameFile(ProgramConstants.GamePath))
                 {
                     foreach(var item in gameRuleMaps)
                     {
@@ -149,8 +149,8 @@ namespace CncElectron.Controllers
 
 
         /// <summary>
-        /// Only extensions in this list are packed with a map, and the match is case sensitive, so
-        /// ".INI" is skipped.
+        /// Only extensions in this list are packed with a map; the match ignores case, so ".INI" is
+        /// packed too.
         /// </summary>
         private List<string> ConfigSuffixes = new List<string> { ".csf", ".ini", ".vxl", ".wav", ".shp", ".pcx", ".lun", ".dat", ".pal", ".fnt", ".idx", ".bag", ".ubn", ".hua", ".tem", ".urb", ".sno", ".des", ".hva" };
         /// <summary>
@@ -193,9 +193,8 @@ namespace CncElectron.Controllers
                         apiResponse.ErrorMsg = "描述信息不能为空!";
                         return apiResponse;
                     }
-                    // Contains matches ".map" anywhere in the path, not only as the suffix, and
-                    // the first such entry is taken as the map.
-                    mapFilePath = maps.Find(a => a.Contains(".map"));
+                    // The first entry ending in ".map" is taken as the map.
+                    mapFilePath = maps.Find(a => a.EndsWith(".map"));
 
                     if (mapFilePath == null)
                     {
@@ -269,14 +268,14 @@ namespace CncElectron.Controllers
                     {
                         var fileInfo = new FileInfo(file);
 
-                        if (fileInfo.Exists && ConfigSuffixes.Contains(Path.GetExtension(file)))
+                        if (fileInfo.Exists && ConfigSuffixes.Contains(Path.GetExtension(file).ToLowerInvariant()))
                         {
                             mapFilehaveFiles.Add(file);
                         }
                     }
                 }
                 // This overwrites the NONE set above, so configStatus is always ARE or TS. The zip
-                // block below therefore always runs, even with no config files.
+                // block below runs whenever there is a map file, whose SHA1 gives the password.
                 configStatus = isAres ? MapConfigStatus.ARE : MapConfigStatus.TS;
 
                 //map打包
@@ -296,7 +295,7 @@ namespace CncElectron.Controllers
                     }
                 } 
 
-                if (configStatus != MapConfigStatus.NONE)
+                if (configStatus != MapConfigStatus.NONE && !string.IsNullOrEmpty(mapFilePath))
                 {
                         // The zip is named after the current UTC time, which keeps each upload on
                         // its own name in the download folder.
@@ -507,9 +506,9 @@ namespace CncElectron.Controllers
         {
             var apiResponse = new ApiResponse<UseMapInfo>();
 
-            // The local check runs before the API call, and it dereferences the net lobby with no
-            // null check.
-            var isDownload = LoadingProcess.Instance().netLobby.gameLobby.VerifyMapInfo(mapSha1, model, false, true, true, 2);
+            // The local check runs before the API call; before the net lobby exists the map counts
+            // as not downloaded.
+            var isDownload = LoadingProcess.Instance().netLobby?.gameLobby.VerifyMapInfo(mapSha1, model, false, true, true, 2) ?? false;
             var response =  GameApiComponent.GetMapBySha1(mapSha1);
 
             if (response != null && response.Data != null)

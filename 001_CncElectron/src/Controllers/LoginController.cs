@@ -35,18 +35,18 @@ namespace CncElectron.Controllers
             try
             {
                 //CPU
-                ManagementClass cpu = new ManagementClass("Win32_Processor");
-                ManagementObjectCollection moc = cpu.GetInstances();
+                using ManagementClass cpu = new ManagementClass("Win32_Processor");
+                using ManagementObjectCollection moc = cpu.GetInstances();
                 foreach (ManagementObject mo in moc)
                 {
                     // With several processors, the last one's name is the one kept.
                     response.Cpu = mo["Name"].ToString();
                 }
                 //内存
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher();      //用于查询一些如系统信息的管理对象  
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher();      //用于查询一些如系统信息的管理对象  
                 searcher.Query = new SelectQuery("Win32_PhysicalMemory", "", new string[] { "Capacity" });//设置查询条件  
-                ManagementObjectCollection collection = searcher.Get();                   //获取内存容量  
-                ManagementObjectCollection.ManagementObjectEnumerator em = collection.GetEnumerator();
+                using ManagementObjectCollection collection = searcher.Get();                   //获取内存容量  
+                using ManagementObjectCollection.ManagementObjectEnumerator em = collection.GetEnumerator();
 
                 long capacity = 0;
                 while (em.MoveNext())

@@ -251,7 +251,7 @@ namespace CncElectron.Controllers
                         if (LoadingProcess.Instance().netLobby.isInGameRoom)
                         {
                             UserIniSettings.Instance.GamePath.Value = oldPath;
-                            ProgramConstants.GamePath = oldPath;
+                            ProgramConstants.GamePath = oldPath.Replace('\\', '/');
                             result.ErrorMsg = "游戏房间中无法修改游戏路径";
                             result.ErrorCode = 1004;
                             return result;

@@ -21,7 +21,7 @@ namespace ReplayCore.Services
                 throw new Exception($"invalid GlobalWaitingMessage: length: {msg.Length}");
             }
             Type = BitConverter.ToInt32(msg, 0);
-            Name = Encoding.UTF8.GetString(msg, 4, 43);
+            Name = Encoding.UTF8.GetString(msg, 4, 43).TrimEnd('\0');
             Progress = BitConverter.ToInt32(msg, 47);
         }
 

@@ -49,7 +49,18 @@ namespace ReplayCore.Services
                         
                         while (IsUdpcRecvStart)
                         {
-                            int len = UdpClient.Client.ReceiveFrom(buf, ref groupEP);
+                            int len;
+                            try
+                            {
+                                len = UdpClient.Client.ReceiveFrom(buf, ref groupEP);
+                            }
+                            catch (SocketException ex)
+                            {
+                                // One failed datagram (too long, or a reset from a peer) does not
+                                // end the loop; Clean ends it by clearing IsUdpcRecvStart.
+                                LoggerHelp.Error($"udp error:{ex}");
+                                continue;
+                            }
                             if (len < sizeof(short))
                             {
                                 Console.WriteLine($"SocketRouter received short packet: length: {len}");

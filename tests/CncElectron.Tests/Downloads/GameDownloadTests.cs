@@ -18,7 +18,7 @@ namespace CncElectron.Tests.Downloads
         }
 
         [Fact]
-        public void GameArchiveIsDownloadedUnpackedAndItsGameSentAfterAFailedTry()
+        public void GameArchiveIsDownloadedUnpackedAndItsGameSentAfterAMissingAndACorruptOne()
         {
             Client client = platform.StartClient();
             string top = Path.GetFullPath(Path.Combine(client.Folder, "../../.."));
@@ -36,6 +36,21 @@ namespace CncElectron.Tests.Downloads
             finally
             {
                 File.Move(archive + ".away", archive);
+            }
+
+            File.Move(archive, archive + ".away");
+            File.WriteAllText(archive, "not a zip archive");
+            try
+            {
+                modal.Send(ChannelMsgType.DownloadFile, new { sign = "game" });
+                modal.Next(ChannelMsgType.SendDownloadInfo, a => (string)a["sign"] == "game" && (string)a["nowPercentage"] == "100");
+                modal.Next(ChannelMsgType.SendDownloadInfo, a => (string)a["nowPercentage"] == "-1");
+                Assert.False(modal.Has(ChannelMsgType.SendDownloadInfo, a => (string)a["nowPercentage"] == "101"));
+                Assert.True(File.Exists(Path.Combine(top, "yr.zip")));
+            }
+            finally
+            {
+                File.Move(archive + ".away", archive, true);
             }
 
             modal.Send(ChannelMsgType.DownloadFile, new { sign = "game" });

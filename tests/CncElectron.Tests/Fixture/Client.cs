@@ -57,12 +57,13 @@ namespace CncElectron.Tests.Fixture
         public bool HasExited => process.HasExited;
 
         /// <summary>
-        /// What the Login page does: posts LoginSuccess, then waits for loading step 3 and the lobby's channels.
+        /// What the Login page does: posts LoginSuccess (with the client's version, empty as the page sends it), then waits
+        /// for loading step 3 and the lobby's channels.
         /// </summary>
-        public void Login(long userId, string name)
+        public void Login(long userId, string name, string version = "")
         {
             UserId = userId;
-            JObject result = Post("Login/LoginSuccess", new { nickName = name, userId, avatar = "", headers = JsonConvert.SerializeObject(new Dictionary<string, string> { ["access_token"] = userId.ToString() }) });
+            JObject result = Post("Login/LoginSuccess", new { nickName = name, userId, avatar = "", headers = JsonConvert.SerializeObject(new Dictionary<string, string> { ["access_token"] = userId.ToString(), ["app_version_code"] = version }) });
             if (!(bool)result["success"])
             {
                 throw new InvalidOperationException("login refused: " + result);

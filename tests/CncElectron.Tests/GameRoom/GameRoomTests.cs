@@ -14,10 +14,12 @@ namespace CncElectron.Tests.GameRoom
     [Collection("platform")]
     public class GameRoomTests
     {
+        private readonly PlatformFixture platform;
         private readonly Client alice, bob;
 
         public GameRoomTests(PlatformFixture platform)
         {
+            this.platform = platform;
             alice = platform.Main;
             bob = platform.Second;
             foreach (Client client in new[] { alice, bob })
@@ -89,6 +91,25 @@ namespace CncElectron.Tests.GameRoom
             finally
             {
                 Leave(bob, alice);
+            }
+        }
+
+        [Fact]
+        public void OutdatedClientIsRefusedBeforeItJoins()
+        {
+            Client cid = platform.StartClient(Client.LayOutGame(Directory.CreateTempSubdirectory("cnc-game").FullName));
+            cid.Login(1003, "Cid", "0.9.0");
+            cid.Get("Hall/GameTest");
+            cid.Main.Next(ChannelMsgType.READY_CHECK, null, 60);
+            string roomNo = Create(alice, RoomWindow(alice), "", 2);
+            try
+            {
+                Assert.Equal("发现平台新版本，请更新!", (string)Join(cid, roomNo, "")["errorMsg"]);
+                Assert.Equal(new[] { "Alice" }, cid.Get("Hall/GetRoomDetail?roomNo=" + roomNo)["data"]["players"].Select(a => (string)a["name"]));
+            }
+            finally
+            {
+                Leave(alice);
             }
         }
 

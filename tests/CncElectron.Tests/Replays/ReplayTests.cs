@@ -16,16 +16,18 @@ namespace CncElectron.Tests.Replays
             this.platform = platform;
         }
 
-        private object Replay(string gameId)
+        private object Replay(string gameId, string date = "20240101")
         {
-            return new { sign = "replay", downLoadPath = platform.PlatformUrl + $"replay/{gameId}.zip", date = "20240101" };
+            return new { sign = "replay", downLoadPath = platform.PlatformUrl + $"replay/{gameId}.zip", date };
         }
 
         [Fact]
-        public void DownloadedReplayIsPlayedBackLocallyAndRemovedThenAFailedCheckAnswersItsMessage()
+        public void DownloadedReplayIsPlayedBackLocallyAndRemovedAfterAMissingGameBinThenAFailedCheckAnswersItsMessage()
         {
             Client client = platform.Main;
             string game = (string)client.Get("Modal/GetGameSettings")["gamePath"];
+            client.Main.Send(ChannelMsgType.DownloadFile, Replay("900001", "20240102"));
+            client.Main.Next(ChannelMsgType.SendWebNotice, a => (string)a["msg"] == "数据下载失败,请重试");
 
             client.Main.Send(ChannelMsgType.DownloadFile, Replay("900001"));
             client.Main.Send(ChannelMsgType.DownloadFile, Replay("900001"));

@@ -30,6 +30,10 @@ namespace CncElectron.Domain.Component
         private static GeneralClientBootstrap generalClientBootstrap = new GeneralClientBootstrap();
         private static long btesPerSecond = 0;
         private static event EventHandler<DownloadActualProgressEvent> ActualProgress;
+        private static Action<string> onError;
+        private static Action onCheckingForUpdate;
+        private static Action<UpdateInfo> onUpdateNotAvailable, onUpdateAvailable, onUpdateDownloaded;
+        private static Action<ProgressInfo> onDownloadProgress;
         public static async Task AutoUpdateAsync()
         {
             LoggerHelp.Info("start check update!");
@@ -136,14 +140,21 @@ namespace CncElectron.Domain.Component
                 // Downloading waits for an explicit request so availability can be reported to the
                 // UI first.
                 Electron.AutoUpdater.AutoDownload = false;
-                // These handlers are added on each call and never removed, so repeated calls leave
-                // duplicate subscriptions.
-                Electron.AutoUpdater.OnError += message => {
+                // The previous call's handlers are removed first, so a repeated check fires each
+                // handler once.
+                Electron.AutoUpdater.OnError -= onError;
+                Electron.AutoUpdater.OnCheckingForUpdate -= onCheckingForUpdate;
+                Electron.AutoUpdater.OnUpdateNotAvailable -= onUpdateNotAvailable;
+                Electron.AutoUpdater.OnUpdateAvailable -= onUpdateAvailable;
+                ActualProgress -= AutoUpdateComponent_ActualProgress;
+                Electron.AutoUpdater.OnDownloadProgress -= onDownloadProgress;
+                Electron.AutoUpdater.OnUpdateDownloaded -= onUpdateDownloaded;
+                Electron.AutoUpdater.OnError += onError = message => {
                     LoggerHelp.Error("check update error:" + message);
                     startCheck = false;
                     WindowManager.Initialize().SendToRenderer(ChannelMsgType.UpdateInfo, new ToWebUpdateInfo() { Version = "", Status = Convert.ToInt32(false), Note = "" });
                 };
-                Electron.AutoUpdater.OnCheckingForUpdate += () => {
+                Electron.AutoUpdater.OnCheckingForUpdate += onCheckingForUpdate = () => {
                     LoggerHelp.Debug("start check uptade");
                     startCheck = true;
                     // Watchdog: if no result clears startCheck within about 10 seconds, the UI is
@@ -163,7 +174,7 @@ namespace CncElectron.Domain.Component
                         }
                     });
                 };
-                Electron.AutoUpdater.OnUpdateNotAvailable += info => {
+                Electron.AutoUpdater.OnUpdateNotAvailable += onUpdateNotAvailable = info => {
                     LoggerHelp.Debug("check update notAvailable");
                     startCheck = false;
                     if(ProgramConstants.Headers !=null)
@@ -177,24 +188,23 @@ namespace CncElectron.Domain.Component
                             }
                         }
                     }
-                    // ReleaseNotes[0] is read without a count check; an empty list throws here.
-                    WindowManager.Initialize().SendToRenderer(ChannelMsgType.UpdateInfo, new ToWebUpdateInfo() { Version = info.Version, Status = Convert.ToInt32(false), Note = info.ReleaseNotes[0].Note });
+                    WindowManager.Initialize().SendToRenderer(ChannelMsgType.UpdateInfo, new ToWebUpdateInfo() { Version = info.Version, Status = Convert.ToInt32(false), Note = info.ReleaseNotes.Length > 0 ? info.ReleaseNotes[0].Note : "" });
                     if (!string.IsNullOrEmpty(newVersionStr)) {
                         UserIniSettings.Instance.PlatformVersion.Value = newVersionStr;
                         UserIniSettings.Instance.SaveSettings();
                     }
                 };
-                Electron.AutoUpdater.OnUpdateAvailable += info => {
+                Electron.AutoUpdater.OnUpdateAvailable += onUpdateAvailable = info => {
                     startCheck = false;
                     WindowManager.Initialize().SendToRenderer(ChannelMsgType.UpdateInfo, new ToWebUpdateInfo() 
                     { 
                         Version = info.Version,
                         Status = Convert.ToInt32(true),
-                        Note = info.ReleaseNotes[0].Note
+                        Note = info.ReleaseNotes.Length > 0 ? info.ReleaseNotes[0].Note : ""
                     });
                 };
                 ActualProgress += AutoUpdateComponent_ActualProgress;
-                Electron.AutoUpdater.OnDownloadProgress += info => {
+                Electron.AutoUpdater.OnDownloadProgress += onDownloadProgress = info => {
                     var speedMessage = "Download speed: " + info.BytesPerSecond;
                     var percentMessage = "Downloaded " + info.Percent + "%";
                     LoggerHelp.Debug("message1:" + speedMessage + ",message2:" + percentMessage);
@@ -213,7 +223,7 @@ namespace CncElectron.Domain.Component
                         btesPerSecond = 0;
                     }
                 };
-                Electron.AutoUpdater.OnUpdateDownloaded += info => {
+                Electron.AutoUpdater.OnUpdateDownloaded += onUpdateDownloaded = info => {
                     WindowManager.Initialize().SendToRenderer(ChannelMsgType.DataTransmission, new ToWebDownLoadInfo()
                     {
                         NowPercentage = "100",

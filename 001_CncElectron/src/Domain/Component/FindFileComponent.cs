@@ -35,7 +35,17 @@ namespace CncElectron.Domain.Component
                         {
                             if (Start == false)
                                 return;
-                            List<String> myScanFile = Scanner.EnumerateFiles(v).ToList();
+                            List<String> myScanFile;
+                            try
+                            {
+                                myScanFile = Scanner.EnumerateFiles(v).ToList();
+                            }
+                            catch (Exception ex)
+                            {
+                                // A drive that cannot be scanned is skipped; the others still are.
+                                Console.WriteLine(ex);
+                                continue;
+                            }
                             foreach (String findFile in myScanFile)
                             {
                                 // Skips paths containing '$', "cache" or "Cache" past the first
@@ -44,9 +54,8 @@ namespace CncElectron.Domain.Component
                                 {
                                     continue;
                                 }
-                                // Contains rather than equality also matches names that only
-                                // include "gamemd.exe".
-                                if (Path.GetFileName(findFile).Contains("gamemd.exe"))
+                                // Only the executable itself matches, in any letter case.
+                                if (Path.GetFileName(findFile).Equals("gamemd.exe", StringComparison.OrdinalIgnoreCase))
                                 {
                                     returnInfo.Add(findFile);return;
                                 }
@@ -59,8 +68,8 @@ namespace CncElectron.Domain.Component
                 }
                 catch (Exception ex)
                 {
-                    // Errors are only logged; the caller gets an empty list, as it would if
-                    // nothing was found.
+                    // Errors outside a drive's scan are only logged; the caller gets an empty
+                    // list, as it would if nothing was found.
                     Console.WriteLine(ex);
                 }
             });

@@ -79,12 +79,20 @@ namespace CncElectron.Domain.Component
                 try
                 {
                     // _canDequeue lets only one upload run at a time. It is cleared here and set
-                    // back in UploadGameData's finally block. Dequeue is not under _locker,
-                    // although EnqueueTask is.
-                    if (ProcessDataQueue.Count > 0 && _canDequeue)
+                    // back in UploadGameData's finally block. The queue is read under _locker, as
+                    // EnqueueTask writes it; the upload runs outside the lock.
+                    DataQueueInfo dataQueueInfo = null;
+                    lock (_locker)
                     {
-                        _canDequeue = false;
-                        UploadGameData(ProcessDataQueue.Dequeue());
+                        if (ProcessDataQueue.Count > 0 && _canDequeue)
+                        {
+                            _canDequeue = false;
+                            dataQueueInfo = ProcessDataQueue.Dequeue();
+                        }
+                    }
+                    if (dataQueueInfo != null)
+                    {
+                        UploadGameData(dataQueueInfo);
                     }
                 }
                 catch (Exception ex)

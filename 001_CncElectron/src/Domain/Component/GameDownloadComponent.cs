@@ -59,9 +59,15 @@ namespace CncElectron.Domain.Component
         {
             // ExtractZipFile returns the zip entry name of gamemd.exe with forward slashes. With a
             // save directory "D:\Games" and the entry "yr/gamemd.exe", the result is
-            // "D:\Games\yr\gamemd.exe". If extraction fails or no such entry exists, the result is
-            // the directory plus a trailing separator.
-            string savePath = e.SaveDirectoryPath + Path.DirectorySeparatorChar + ExtractZipFile(e.SaveFilePath, e.SaveDirectoryPath).Replace('/', Path.DirectorySeparatorChar);
+            // "D:\Games\yr\gamemd.exe". If extraction fails or no such entry exists, the download
+            // is reported failed and the archive is kept.
+            string gameFileName = ExtractZipFile(e.SaveFilePath, e.SaveDirectoryPath);
+            if (string.IsNullOrEmpty(gameFileName))
+            {
+                GameDownloadComponent_DownloadFailed(sender, "extract failed:" + e.SaveFilePath);
+                return;
+            }
+            string savePath = e.SaveDirectoryPath + Path.DirectorySeparatorChar + gameFileName.Replace('/', Path.DirectorySeparatorChar);
             // "101" means extraction is finished. The values 0 to 100 are used for download and
             // unpack progress.
             WindowManager.Initialize().SendToRenderer(ChannelMsgType.SendDownloadInfo, new ToWebDownLoadInfo
@@ -124,8 +130,8 @@ namespace CncElectron.Domain.Component
                         if (IsInsideDirectory(destDir, zipEntry.FileName))
                         {
                             zipEntry.Extract(destDir, ExtractExistingFileAction.OverwriteSilently);
-                            // This is a substring match, so the last matching entry wins.
-                            if (zipEntry.FileName.Contains("gamemd.exe"))
+                            // Only an entry named gamemd.exe matches; the last such entry wins.
+                            if (Path.GetFileName(zipEntry.FileName).Equals("gamemd.exe", StringComparison.OrdinalIgnoreCase))
                             {
                                 gameFileName = zipEntry.FileName;
                             }

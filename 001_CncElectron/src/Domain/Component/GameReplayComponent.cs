@@ -114,10 +114,12 @@ namespace CncElectron.Domain.Component
                                     Sign = "replay"
                                 }, true, "", false);
                                 // A bin whose name does not match the last replay is rejected, and
-                                // the remembered id is cleared. The return ends only this task.
+                                // the remembered id and ReplayStatus are cleared. The return ends
+                                // only this task.
                                 if (gameId != lastReplayGameId)
                                 {
                                     lastReplayGameId = string.Empty;
+                                    ProgramConstants.ReplayStatus = false;
                                     WindowManager.Initialize().SendNotice("回放数据错误,请重试");
                                     return;
                                 }
@@ -168,8 +170,8 @@ namespace CncElectron.Domain.Component
 
         private void GameReplayComponent_DownloadFailed(object sender, DownloadTypeEnum e)
         {
-            // Only replay download failures are reported. Game-bin failures are ignored here.
-            if (e != DownloadTypeEnum.Replay)
+            // Replay and game-bin download failures are reported; other downloads are not ours.
+            if (e != DownloadTypeEnum.Replay && e != DownloadTypeEnum.GameBin)
                 return;
             processError("数据下载失败,请重试");
         }
@@ -272,6 +274,7 @@ namespace CncElectron.Domain.Component
             catch (Exception ex)
             {
                 LoggerHelp.Error($"StartReplay error:{ex}");
+                processError("回放数据错误,请重试");
             }
         }
 

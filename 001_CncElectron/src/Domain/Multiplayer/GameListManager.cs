@@ -54,7 +54,7 @@ namespace CncElectron.Domain.Multiplayer
             // see later changes.
             HostedGames = HostedGames.OrderBy(hg => hg.Passworded)
                 .OrderBy(hg => hg.GameVersion != ProgramConstants.GAME_VERSION)
-                .OrderBy(hg => hg.Game.InternalName.ToUpper() == localGameIdentifier.ToUpper())
+                .OrderBy(hg => hg.Game.InternalName.ToUpper() != localGameIdentifier.ToUpper())
                 .OrderBy(hg => hg.Locked)
                 .ToList(); 
         }

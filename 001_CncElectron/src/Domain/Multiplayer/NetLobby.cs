@@ -143,9 +143,7 @@ namespace CncElectron.Domain.Multiplayer
                 {
                     continue;
                 }
-                // localGameID is compared unmodified against an upper-cased name here; elsewhere
-                // both sides are upper-cased.
-                if (game.InternalName.ToUpper() == localGameID)
+                if (game.InternalName.ToUpper() == localGameID.ToUpper())
                 {
                     continue;
                 }
@@ -495,8 +493,12 @@ namespace CncElectron.Domain.Multiplayer
             }
 
             // After the lookup above, this can still return null if AddHostedNetGameInfo returned
-            // early, and the dereferences below assume a game was found.
+            // early; the room then counts as gone.
             var game = gameListManager.GetHostedNetGame(gameRoomNo);
+            if (game == null)
+            {
+                return JoinErrorEnum.房间不存在或已解散.ToString();
+            }
 
             if (ProgramConstants.IsInGame)
             {
@@ -673,7 +675,7 @@ namespace CncElectron.Domain.Multiplayer
             hg.IsLadder = roomInfo.Ladder;
             hg.Game = game;
             hg.Locked = false;
-            hg.Incompatible = game == localGame;
+            hg.Incompatible = game != localGame;
             hg.TunnelServer = tunnel;
             hg.MapSHA1 = mapSha1;
             hg.CountdownTime = roomInfo.CountdownTime;
@@ -995,7 +997,7 @@ namespace CncElectron.Domain.Multiplayer
                 hg.Game = game;
                 // A saved game the local user was not part of is shown as locked.
                 hg.Locked = locked || (hg.IsLoadedGame && !hg.Players.Exists(a => a.UserId.Equals(ProgramConstants.UserId)));
-                hg.Incompatible = game == localGame;
+                hg.Incompatible = game != localGame;
                 hg.TunnelServer = tunnel;
                 hg.MapSHA1 = mapSha1;
                 hg.MapMaxPlayers = mapMaxPlayers;
@@ -1228,7 +1230,7 @@ namespace CncElectron.Domain.Multiplayer
                 {
                     continue;
                 }
-                if (game.InternalName.ToUpper() == localGameID)
+                if (game.InternalName.ToUpper() == localGameID.ToUpper())
                 {
                     continue;
                 }
@@ -1407,6 +1409,7 @@ namespace CncElectron.Domain.Multiplayer
             // Managed resources are released only on an explicit Dispose, not from the finalizer.
             if (isDisposing)
             {
+                NetPlayerCountTask.NetGameCountUpdated -= OnCnCNetGameCountUpdated;
                 connectionManager.Dispose();
                 connectionManager = null;
                 gameLobby.Dispose();

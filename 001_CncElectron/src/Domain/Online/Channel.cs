@@ -331,7 +331,7 @@ namespace CncElectron.Domain.Online
             if (users.Remove(userId))
             {
                 var name = user.UserInfo.Name;
-                if (notifyOnUserListChange && users.Find(userId) !=null)
+                if (notifyOnUserListChange)
                 {
                     AddMessage(new ChatMessage(name + "退出了平台"));
                 }

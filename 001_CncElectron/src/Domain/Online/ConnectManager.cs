@@ -247,8 +247,7 @@ namespace CncElectron.Domain.Online
                 if (u.Name == actualNickname)
                 {
                     // A known user is cloned rather than shared, so this channel's ChannelUser
-                    // does not hold the UserList instance. A new user is not added to UserList
-                    // here.
+                    // does not hold the UserList instance. A new user is added to UserList below.
                     user = (UserInfo)u.Clone();
                     break;
                 }
@@ -267,6 +266,7 @@ namespace CncElectron.Domain.Online
                     // 设置用户友好游戏名称
                     user.GameID = gameCollection.GameList.FindIndex(g => g.InternalName.ToUpper() == parts[0].Replace("~", string.Empty));
                 }
+                UserList.Add(user);
             }
             
             ChannelUser channelUser = new ChannelUser(user);
@@ -387,6 +387,10 @@ namespace CncElectron.Domain.Online
                     UserList.Add(user);
                 }
 
+                if (!user.Channels.Contains(channelName))
+                {
+                    user.Channels.Add(channelName);
+                }
                 ChannelUser cu = new ChannelUser(user);
                 lettingUsers.Add(cu);
             }
@@ -420,7 +424,8 @@ namespace CncElectron.Domain.Online
             // A null name throws here.
             channelName = channelName.ToLower();
 
-            foreach (Channel channel in channels)
+            // A copy is searched, since callbacks on other threads add and remove channels.
+            foreach (Channel channel in channels.ToArray())
             {
                 if (channel.ChannelName.ToLower() == channelName)
                 {
