@@ -32,7 +32,7 @@ namespace CncElectron.Tests.Fixture
         public Client(PlatformFixture platform, string gamePath, string lockFolder, string settings)
         {
             Folder = Path.Combine(Path.GetTempPath(), "cnc-client-" + Guid.NewGuid().ToString("N"), "app", "resources", "bin");
-            Copy(Path.Combine(PlatformFixture.Root, "001_CncElectron/bin/Debug/net10.0"), Folder);
+            Copy(Path.Combine(PlatformFixture.Root, "CncElectron/bin/Debug/net10.0"), Folder);
             File.WriteAllText(Path.Combine(Folder, "UserSettings.ini"), $"[Settings]\nPlatformHost=127.0.0.1:{platform.PlatformPort}\nGamePath={gamePath}\n{settings}\n");
             Port = PlatformFixture.FreePort();
             string tmp = lockFolder ?? Directory.CreateDirectory(Path.Combine(Folder, "tmp")).FullName;
