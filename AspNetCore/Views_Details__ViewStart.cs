@@ -70,38 +70,6 @@ namespace AspNetCore
     
     #line default
     #line hidden
-    #line 8 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 10 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 11 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 12 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 13 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 14 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 15 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
-    #line 16 "/Views/_ViewImports.cshtml"
-    
-    #line default
-    #line hidden
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"93f511941214ac4c5710ae4c4986c5b07bc0b1ee", @"/Views/Details/_ViewStart.cshtml")]
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorSourceChecksumAttribute(@"SHA1", @"36978f9db205bf14bf1ab6fffabbe2f0fa171e92", @"/Views/_ViewImports.cshtml")]
     public class Views_Details__ViewStart : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<dynamic>

@@ -12,9 +12,6 @@ namespace AspNetCore
     using Microsoft.AspNetCore.Mvc.ViewFeatures;
     #nullable restore
     #line default
-    using Microsoft.AspNetCore.Http;
-    using System.Threading.Tasks;
-    using Microsoft.AspNetCore.Mvc.Razor;
     /// <summary>
     /// These checksums tie the class to the two source views. Editing this class while those views
     /// stay unchanged leaves it out of step with the markup they describe.
