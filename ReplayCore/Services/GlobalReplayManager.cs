@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using ReplayCore.Services;
 
 namespace ReplayCore.Services
 {
@@ -40,7 +39,6 @@ namespace ReplayCore.Services
 
         public void RefreshData(string recordFilePath, string iniFilePath)
         {
-            data_service = null;
             data_service = new DataService(recordFilePath, iniFilePath);
         }
 
@@ -54,9 +52,9 @@ namespace ReplayCore.Services
 
         public void AddConnectionService(IPEndPoint ipaddr,GameIDEnum gameID)
         {
-            if(data_service.TryGet(gameID,out var ssgd))
+            if(data_service.TryGet(gameID,out var data_source))
             {
-                connection_service.Add(ipaddr, new ConnectionService.SingleService(gameID, ssgd, socket_router));
+                connection_service.Add(ipaddr, new ConnectionService.SingleService(gameID, data_source, socket_router));
             }
             else
             {

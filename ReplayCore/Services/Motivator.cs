@@ -9,7 +9,7 @@ namespace ReplayCore.Services
 
         public abstract void RequestForData(DataSource data_source);
         public abstract void RegistToPacketRouter(PacketRouter packet_router);
-        public abstract byte[] RA2Encapsulate(in byte[] Event, in int id, in PacketType type);
+        public abstract byte[] RA2Encapsulate(in byte[] event_msg, in int id, in PacketType type);
         public abstract byte[] RA2Decapsulate(in byte[] packet);
 
         public Motivator(PacketIDGenerator packetid_generator)

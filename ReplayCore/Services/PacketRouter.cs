@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using ReplayCore;
 
 namespace ReplayCore.Services
 {
@@ -31,7 +30,7 @@ namespace ReplayCore.Services
 
         public void OnReceive(in byte[] packet, in short from, in short to)
         {
-            short magic = (short)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(packet, 4));
+            short magic = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(packet, 4));
             if(MotivatorDict.TryGetValue((MagicType)magic,out var motivator))
             {
                 motivator.OnReceive(packet, from, to);

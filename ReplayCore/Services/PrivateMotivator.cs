@@ -18,8 +18,7 @@ namespace ReplayCore.Services
             byte[] packet = new byte[4 + headbuf.Length + event_msg.Length];
             Array.Copy(headbuf, 0, packet, 4, headbuf.Length);
             Array.Copy(event_msg, 0, packet, 4 + headbuf.Length, event_msg.Length);
-            int j = 4;
-            Array.Copy(BitConverter.GetBytes(RA2Hash(packet,j)), 0, packet, 0, 4);
+            Array.Copy(BitConverter.GetBytes(RA2Hash(packet, 4)), 0, packet, 0, 4);
             return packet;
         }
 
@@ -91,9 +90,8 @@ namespace ReplayCore.Services
                         var info_array = data_source.spawn_ini.GetPlayerInfos();
                         foreach (var info in info_array)
                         {
-                            var p = info;
-                            var id = packetid_generator.NextPrivateSendID(p.ClientID, type);
-                            Sendto(packet_scene, p.ClientID,from, id, type);
+                            var id = packetid_generator.NextPrivateSendID(info.ClientID, type);
+                            Sendto(packet_scene, info.ClientID,from, id, type);
                             
                         }
 

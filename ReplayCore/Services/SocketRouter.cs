@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using ClientCore;
-using ReplayCore;
 
 namespace ReplayCore.Services
 {
@@ -23,7 +22,7 @@ namespace ReplayCore.Services
                     new byte[] { 0, 0, 0, 0 },
                     null);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
