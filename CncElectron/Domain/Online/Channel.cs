@@ -4,7 +4,6 @@ using ClientCore;
 using CncElectron.Entities;
 
 
-using CncElectron.Domain.Component;
 using CncElectron.Domain.IDomain;
 
 namespace CncElectron.Domain.Online

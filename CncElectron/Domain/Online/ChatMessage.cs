@@ -1,4 +1,3 @@
-using CncElectron.Domain.IDomain;
 using System;
 
 namespace CncElectron.Domain.Online

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CncElectron.Entities;
 using ClientCore;
-using ClientCore.Game;
 using System.Threading.Tasks;
-using CncElectron.Domain.IDomain;
-using GeneralUpdate.ClientCore;
-using ReplayCore;
 
 namespace CncElectron.Domain.Online
 {
