@@ -445,7 +445,7 @@ namespace CncElectron.Domain.Online
             MessageAdded?.Invoke(this, new SocketMessageEventArgs(message));
         }
 
-        public void LogbbyChatMeaageAdd(GameLobbyChatInfo gameLobbyChatInfo) {
+        public void LobbyChatMessageAdd(GameLobbyChatInfo gameLobbyChatInfo) {
             LobbyMessageAdded?.Invoke(this, new LobbyChatEventArgs(gameLobbyChatInfo));
         }
         public void GameRoomsReceived(GameLobbyChatInfo gameLobbyChatInfo) {

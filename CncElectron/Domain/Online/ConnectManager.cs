@@ -74,7 +74,7 @@ namespace CncElectron.Domain.Online
             // show only non-empty messages.
             if (channel.Persistent)
             {
-                channel.LogbbyChatMeaageAdd(chatInfo);
+                channel.LobbyChatMessageAdd(chatInfo);
                 return;
             }
             
@@ -370,7 +370,7 @@ namespace CncElectron.Domain.Online
             if (channel == null)
                 return;
 
-            List<ChannelUser> lettingUsers = new List<ChannelUser>();
+            List<ChannelUser> channelUsers = new List<ChannelUser>();
 
             foreach (var userInfo in userList)
             {
@@ -388,13 +388,13 @@ namespace CncElectron.Domain.Online
                     user.Channels.Add(channelName);
                 }
                 ChannelUser cu = new ChannelUser(user);
-                lettingUsers.Add(cu);
+                channelUsers.Add(cu);
             }
 
             // 通过名称字母先排序
             UserList = UserList.OrderBy(u => u.Name).ToList();
 
-            channel.OnUserListReceived(lettingUsers);
+            channel.OnUserListReceived(channelUsers);
         }
 
         public void OnUserQuitServer(string channelName, long userId)
