@@ -387,8 +387,7 @@ namespace CncElectron.Domain.Online
                 {
                     user.Channels.Add(channelName);
                 }
-                ChannelUser cu = new ChannelUser(user);
-                channelUsers.Add(cu);
+                channelUsers.Add(new ChannelUser(user));
             }
 
             // 通过名称字母先排序
