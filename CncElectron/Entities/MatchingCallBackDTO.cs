@@ -1,6 +1,5 @@
 using ClientCore;
 using Newtonsoft.Json;
-using System;
 using System.Collections.Generic;
 
 namespace CncElectron.Entities

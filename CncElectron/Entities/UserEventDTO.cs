@@ -1,6 +1,5 @@
 namespace CncElectron.Entities
 {
-    using System;
     using Newtonsoft.Json;
 
     /// <summary>

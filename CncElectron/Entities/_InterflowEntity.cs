@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -26,8 +25,6 @@ namespace CncElectron.Entities
 namespace CncElectron.Entities
 
 {
-    using System;
-    using Newtonsoft.Json;
     /// <summary>
     /// Shared shape for lobby chat and room invites; which fields are filled depends on NoticeType.
     /// </summary>
@@ -104,8 +101,6 @@ namespace CncElectron.Entities
 
 
 {
-    using System;
-    using Newtonsoft.Json;
     /// <summary>
     /// 查询好友详情
     /// </summary>
