@@ -23,12 +23,7 @@ namespace CncElectron.Entities
         public string NoticeMsg { get; set; }
         [JsonProperty("isAi")]
         public bool IsAi { get; set; }
-        /// <summary>
-        /// The blank line between attribute and property is allowed; the attribute still applies to
-        /// UserId.
-        /// </summary>
         [JsonProperty("userId")]
-
         public long UserId { get; set; }
         [JsonProperty("aiLevel")]
         public int AiLevel { get; set; }
@@ -36,7 +31,6 @@ namespace CncElectron.Entities
         /// Sent as a plain int; the lobby model keeps the same idea as the PlayGameType enum.
         /// </summary>
         [JsonProperty("playGameType")]
-
         public int PlayGameType { get; set; }
     }
 }

@@ -40,10 +40,10 @@ namespace CncElectron.Entities
         [JsonProperty("optionInfos")]
         public List<GameOptionInfo> OptionInfos { get; set; }
 
-        [JsonProperty("players")]
         /// <summary>
         /// 玩家
         /// </summary>
+        [JsonProperty("players")]
         public List<MatchInfoPlayerDTO> Players { get; set; } = new List<MatchInfoPlayerDTO>();
         /// <summary>
         /// ConfigStatus is a public field, so it is serialized like the properties.

@@ -13,14 +13,9 @@ namespace CncElectron.Entities
         [JsonProperty("tunnelPing")]
         public int TunnelPing { get; set; } = -1;
         /// <summary>
-        /// The attribute is attached to TunnelPkLose; the blank line and doc comment in between do
-        /// not change that.
-        /// </summary>
-        [JsonProperty("tunnelPkLose")]
-
-        /// <summary>
         /// 连接服务器丢包
         /// </summary>
+        [JsonProperty("tunnelPkLose")]
         public string TunnelPkLose { get; set; } = "0";
     }
     /// <summary>

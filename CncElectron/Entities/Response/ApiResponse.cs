@@ -19,7 +19,6 @@ namespace CncElectron.Entities.Response
         public int ErrorCode { get; set; }
 
         [JsonProperty("errorData")]
-
         public string ErrorData { get; set; }
         [JsonProperty("errorMsg")]
         public string ErrorMsg { get; set; }
