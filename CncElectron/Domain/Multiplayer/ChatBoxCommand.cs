@@ -1,5 +1,4 @@
 using System;
-using ClientCore;
 
 namespace CncElectron.Domain.Multiplayer
 {

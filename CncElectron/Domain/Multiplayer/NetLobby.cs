@@ -4,17 +4,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ClientCore;
-using ClientCore.Game;
 using ClientCore.Settings;
 using CncElectron.Domain.Component;
-using CncElectron.Domain.Multiplayer.GameLobby;
 using CncElectron.Domain.Multiplayer.GameLobby.CommandHandlers;
 using CncElectron.Domain.Multiplayer.GameMap;
 using CncElectron.Domain.Multiplayer.GameNet;
 using CncElectron.Domain.Online;
 using CncElectron.Entities;
 using CncElectron.Entities.Response;
-using GeneralUpdate.ClientCore;
 using Newtonsoft.Json;
 using ClientCore.FileUtils;
 
