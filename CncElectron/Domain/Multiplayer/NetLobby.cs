@@ -447,7 +447,7 @@ namespace CncElectron.Domain.Multiplayer
 
         #region 加入游戏
 
-        private string CanJoinGameByIndex(int gameRoomNo, string password, bool isAres = false)
+        private string CanJoinGameByRoomNo(int gameRoomNo, string password, bool isAres = false)
         {
             // A room number missing from the local list is looked up on the server and added
             // locally, so the checks below can run against a room that was never broadcast to this
@@ -579,10 +579,10 @@ namespace CncElectron.Domain.Multiplayer
                 return false;
             }
             var game = gameListManager.GetHostedNetGame(gameRoomNo);
-            // CanJoinGameByIndex makes blocking API calls; running it on the thread pool and
+            // CanJoinGameByRoomNo makes blocking API calls; running it on the thread pool and
             // waiting keeps this method synchronous for its caller.
             Task<string> task = System.Threading.Tasks.Task.Run(() => {
-                return CanJoinGameByIndex(gameRoomNo, password, game != null ? game.IsAres:false);
+                return CanJoinGameByRoomNo(gameRoomNo, password, game != null ? game.IsAres:false);
             });
             task.Wait();
             error = task.Result;
@@ -591,7 +591,7 @@ namespace CncElectron.Domain.Multiplayer
                 LoggerHelp.Info("加入游戏房间错误:" + error);
                 return false;
             }
-            // The game is looked up again because CanJoinGameByIndex may have just added it from
+            // The game is looked up again because CanJoinGameByRoomNo may have just added it from
             // the server's room detail.
             game = gameListManager.GetHostedNetGame(gameRoomNo);
             if (game == null)
