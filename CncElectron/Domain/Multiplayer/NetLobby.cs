@@ -454,10 +454,10 @@ namespace CncElectron.Domain.Multiplayer
             // client.
             if (gameRoomNo < 0 || !gameListManager.IsExist(gameRoomNo.ToString()))
             {
-                var aResponse = GameApiComponent.GetGameRoomDetail(gameRoomNo.ToString(), PlayGameType.CreatGame);
-                if (aResponse.Success && aResponse.Data != null)
+                var detailResponse = GameApiComponent.GetGameRoomDetail(gameRoomNo.ToString(), PlayGameType.CreatGame);
+                if (detailResponse.Success && detailResponse.Data != null)
                 {
-                    GameRoomInfo gameRoomInfo = JsonConvert.DeserializeObject<GameRoomInfo>(aResponse.Data);
+                    GameRoomInfo gameRoomInfo = JsonConvert.DeserializeObject<GameRoomInfo>(detailResponse.Data);
                     AddHostedNetGameInfo(gameRoomInfo);
                 }
                 else
@@ -790,16 +790,16 @@ namespace CncElectron.Domain.Multiplayer
                         if (gameOfLastJoinAttempt != null)
                         {
                             Map map = LoadingProcess.Instance().mapLoader.GetMap(gameOfLastJoinAttempt.GameMode, gameOfLastJoinAttempt.MapSHA1);
-                            List<PlayerInfo> obj = JsonConvert.DeserializeObject<List<PlayerInfo>>(JsonConvert.SerializeObject(gameOfLastJoinAttempt.Players));
+                            List<PlayerInfo> players = JsonConvert.DeserializeObject<List<PlayerInfo>>(JsonConvert.SerializeObject(gameOfLastJoinAttempt.Players));
                             // The local player is added if the room's snapshot does not yet
                             // include them.
-                            if (!obj.Exists(a => a.UserId == ProgramConstants.UserId))
+                            if (!players.Exists(a => a.UserId == ProgramConstants.UserId))
                             {
-                                obj.Add(new PlayerInfo(ProgramConstants.PLAYERNAME, ProgramConstants.Avatar, ProgramConstants.UserId) { CustomField = ProgramConstants.CustomField });
+                                players.Add(new PlayerInfo(ProgramConstants.PLAYERNAME, ProgramConstants.Avatar, ProgramConstants.UserId) { CustomField = ProgramConstants.CustomField });
                             }
                             // Starting locations and the map hash fall back to an empty list and
                             // null when the map is not present locally.
-                            GameRoomInfo msgObj = new GameRoomInfo { RoomNo = gameOfLastJoinAttempt.RoomNo, RoomName = gameOfLastJoinAttempt.RoomName, MapName = gameOfLastJoinAttempt.Map, MapPreviewBase64 = LoadingProcess.Instance().mapLoader.GetMapPrivewBase64(gameOfLastJoinAttempt.GameMode, gameOfLastJoinAttempt.MapSHA1), MapType = gameOfLastJoinAttempt.GameMode, MaxPlayers = gameOfLastJoinAttempt.MaxPlayers, MapMaxPlayers = gameOfLastJoinAttempt.MapMaxPlayers, Mode = gameOfLastJoinAttempt.GameMode, Money = "10000", IsToolbox = false, Players = obj, UserNum = obj.Count(), GameOption = gameOfLastJoinAttempt.isMatchIng ? gameLobby.GetGameOptions() : gameLobby.CheckGameOption.OptionInfos, Password = gameOfLastPasword, IsHavePas = gameOfLastJoinAttempt.Passworded ,CountdownTime = gameOfLastJoinAttempt.CountdownTime, LockTime = gameOfLastJoinAttempt.LockTime, ImageUrl = gameOfLastJoinAttempt.MapImageUrl, GameVersion = gameOfLastJoinAttempt.GameVersion, StartingLocations = map == null ? new List<NewPointInfo>() : map.startingLocations, MapSha1 = map == null ? null : map.SHA1, IsLadder = gameOfLastJoinAttempt.IsLadder };
+                            GameRoomInfo msgObj = new GameRoomInfo { RoomNo = gameOfLastJoinAttempt.RoomNo, RoomName = gameOfLastJoinAttempt.RoomName, MapName = gameOfLastJoinAttempt.Map, MapPreviewBase64 = LoadingProcess.Instance().mapLoader.GetMapPrivewBase64(gameOfLastJoinAttempt.GameMode, gameOfLastJoinAttempt.MapSHA1), MapType = gameOfLastJoinAttempt.GameMode, MaxPlayers = gameOfLastJoinAttempt.MaxPlayers, MapMaxPlayers = gameOfLastJoinAttempt.MapMaxPlayers, Mode = gameOfLastJoinAttempt.GameMode, Money = "10000", IsToolbox = false, Players = players, UserNum = players.Count(), GameOption = gameOfLastJoinAttempt.isMatchIng ? gameLobby.GetGameOptions() : gameLobby.CheckGameOption.OptionInfos, Password = gameOfLastPasword, IsHavePas = gameOfLastJoinAttempt.Passworded ,CountdownTime = gameOfLastJoinAttempt.CountdownTime, LockTime = gameOfLastJoinAttempt.LockTime, ImageUrl = gameOfLastJoinAttempt.MapImageUrl, GameVersion = gameOfLastJoinAttempt.GameVersion, StartingLocations = map == null ? new List<NewPointInfo>() : map.startingLocations, MapSha1 = map == null ? null : map.SHA1, IsLadder = gameOfLastJoinAttempt.IsLadder };
                             JoinRoomInfo = msgObj;
                             // AutoStartMatchingGame is called for every join and receives the
                             // countdown and lock times; for hosted rooms these are the unset
@@ -935,10 +935,10 @@ namespace CncElectron.Domain.Multiplayer
             }
             try
             {
-                string gameVersion = parts[0];
+                string revision = parts[0];
                 // Only "R7" broadcasts are accepted, the same version string used for matched and
                 // server-fetched rooms.
-                if (gameVersion != "R7")
+                if (revision != "R7")
                 {
                     return;
                 }
@@ -986,7 +986,7 @@ namespace CncElectron.Domain.Multiplayer
                 // The host user id comes from the broadcast sender, not from the player list,
                 // while the host name comes from the player flagged IsHost; if no player is
                 // flagged, this throws and is caught below.
-                HostedNetGame hg = new HostedNetGame(channelName, gameVersion, version, maxPlayers, roomName, passworded, true, players, hostPlayer.Name, e.SenderId, map, gameMode, roomNo);
+                HostedNetGame hg = new HostedNetGame(channelName, revision, version, maxPlayers, roomName, passworded, true, players, hostPlayer.Name, e.SenderId, map, gameMode, roomNo);
                 hg.IsLoadedGame = loadedGame;
                 hg.MatchID = matchId;
                 hg.LastRefreshTime = (int)UniversalUtil.GetUtcTime();
@@ -1198,9 +1198,9 @@ namespace CncElectron.Domain.Multiplayer
             Channel mainChannel = connectionManager.FindChannel(main);
             mainChannel.Join();
 
-            string broading = gameCollection.GetGameBroadcastingChannelNameFromIdentifier(localGameID);
-            Channel brodingChannel = connectionManager.FindChannel(broading);
-            brodingChannel.Join();
+            string broadcastChannelName = gameCollection.GetGameBroadcastingChannelNameFromIdentifier(localGameID);
+            Channel broadcastChannel = connectionManager.FindChannel(broadcastChannelName);
+            broadcastChannel.Join();
         }
 
         public void LeaveGameChannel()
@@ -1210,9 +1210,9 @@ namespace CncElectron.Domain.Multiplayer
             Channel mainChannel = connectionManager.FindChannel(main);
             mainChannel.Leave();
 
-            string broading = gameCollection.GetGameBroadcastingChannelNameFromIdentifier(localGameID);
-            Channel brodingChannel = connectionManager.FindChannel(broading);
-            brodingChannel.Leave();
+            string broadcastChannelName = gameCollection.GetGameBroadcastingChannelNameFromIdentifier(localGameID);
+            Channel broadcastChannel = connectionManager.FindChannel(broadcastChannelName);
+            broadcastChannel.Leave();
         }
 
         private void ConnectionManager_WelcomeMessageReceived(object sender, EventArgs e)
