@@ -364,7 +364,7 @@ namespace CncElectron.Domain.Multiplayer
                 WindowManager.Initialize().SendNotice("创建房间失败:地图无效!", WebNoticeType.error, true);
                 return false;
             }
-            bool isGameChecked = GameVerIficate.Initialize().PerformCheck(false, true, map.ConfigStatus == 2, true);
+            bool isGameChecked = GameVerIficate.Initialize().PerformCheck(false, true, map.ConfigStatus == (int)MapConfigStatus.ARE, true);
             if (!isGameChecked)
             {
                 return false;
