@@ -859,7 +859,7 @@ namespace CncElectron.Domain.Multiplayer
                 gameListManager.SortAndRefreshHostedGames();
             }
 
-            ClearGameJoinAttempt((Channel)sender);
+            ClearGameJoinAttempt(channel);
         }
 
         private void GameChannel_TargetChangeTooFast(object sender, MessageEventArgs e)
@@ -1053,7 +1053,7 @@ namespace CncElectron.Domain.Multiplayer
                     gameListManager.AddGame(hg);
                 }
 
-                GameRoomInfo gameRoomInfo = new GameRoomInfo { RoomNo = hg.RoomNo, RoomNum = gameListManager.GetRoomNum(), RoomName = hg.RoomName, MapName = hg.Map, MapPreviewBase64 = LoadingProcess.Instance().mapLoader.GetMapPrivewBase64(hg.GameMode, hg.MapSHA1), MapType = hg.GameMode, Mode = hg.GameMode, Money = "10000", IsToolbox = false, Players = players, UserNum = players.Count(), ActiveTime = (int)hg.LastRefreshTime, RoomStatus = locked ? RoomStatus.Locked : RoomStatus.Open, IsHavePas = passworded, MaxPlayers = maxPlayers, MapMaxPlayers = mapMaxPlayers, ImageUrl = mapImageUrl, GameVersion = version, Label = label };
+                GameRoomInfo gameRoomInfo = new GameRoomInfo { RoomNo = hg.RoomNo, RoomNum = gameListManager.GetRoomNum(), RoomName = hg.RoomName, MapName = hg.Map, MapPreviewBase64 = LoadingProcess.Instance().mapLoader.GetMapPrivewBase64(hg.GameMode, hg.MapSHA1), MapType = hg.GameMode, Mode = hg.GameMode, Money = "10000", IsToolbox = false, Players = players, UserNum = players.Count(), ActiveTime = hg.LastRefreshTime, RoomStatus = locked ? RoomStatus.Locked : RoomStatus.Open, IsHavePas = passworded, MaxPlayers = maxPlayers, MapMaxPlayers = mapMaxPlayers, ImageUrl = mapImageUrl, GameVersion = version, Label = label };
 
                 // A filter version of -1 suppresses all pushes. When passworded rooms are filtered
                 // out, a room whose passworded flag differs from that filter is skipped.
