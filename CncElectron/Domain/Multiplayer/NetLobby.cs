@@ -1145,12 +1145,7 @@ namespace CncElectron.Domain.Multiplayer
 
         private HostedNetGame FindGameByChannelName(string channelName)
         {
-            var hg = gameListManager.HostedGames.Find(hginfo => hginfo.ChannelName == channelName);
-            if (hg == null)
-            {
-                return null;
-            }
-            return hg;
+            return gameListManager.HostedGames.Find(hginfo => hginfo.ChannelName == channelName);
         }
 
         #endregion

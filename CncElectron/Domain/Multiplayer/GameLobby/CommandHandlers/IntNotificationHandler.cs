@@ -25,10 +25,9 @@ namespace CncElectron.Domain.Multiplayer.GameLobby.CommandHandlers
 
             if(message.StartsWith(CommandName))
             {
-                var substr = message.Substring(CommandName.Length + 1);
                 // A failed parse is not rejected: the action still runs with 0 and the handler
                 // still reports true.
-                bool success = int.TryParse(substr, out int arg);
+                int.TryParse(message.Substring(CommandName.Length + 1), out int arg);
                 action(sender, arg, innerAction);
                 return true;
             }
