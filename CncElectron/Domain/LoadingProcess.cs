@@ -83,10 +83,10 @@ namespace CncElectron.Domain
             NetUserData netUserData = new NetUserData();
 
             ConnectManager Connections = new ConnectManager(Games);
-            TunnelHandler luh = new TunnelHandler(Connections);
+            TunnelHandler tunnelHandler = new TunnelHandler(Connections);
 
-            var lobby = new NetGameLobby("MultiplayerGameLobby", mapLoader.GameModes, Connections, luh, Games, netUserData, mapLoader);
-            netLobby = new NetLobby(Connections, lobby, luh, Games, netUserData);
+            var lobby = new NetGameLobby("MultiplayerGameLobby", mapLoader.GameModes, Connections, tunnelHandler, Games, netUserData, mapLoader);
+            netLobby = new NetLobby(Connections, lobby, tunnelHandler, Games, netUserData);
             // The flag is set before netLobby.Initialize runs. Progress step 3 is sent after that.
             isAlreadyLoading = true;
              netLobby.Initialize();
