@@ -198,22 +198,22 @@ namespace CncElectron.Domain.Component
             Task.Run(() =>
             {
                 LoggerHelp.Debug("StartReplay gameId:" + gameId);
-                var task = GameApiComponent.GetReplayServerInfo(new List<long> { ProgramConstants.UserId }, gameId, false);
+                var serverInfoResponse = GameApiComponent.GetReplayServerInfo(new List<long> { ProgramConstants.UserId }, gameId, false);
 
                 // A null or failed server response ends the replay silently.
-                if (task == null || !task.Success)
+                if (serverInfoResponse == null || !serverInfoResponse.Success)
                 {
                     return;
                 }
 
-                var serverResponse = task.Data;
-                string ddrawini = GetFilePath("spawn", ".ini");
+                var serverResponse = serverInfoResponse.Data;
+                string spawnIni = GetFilePath("spawn", ".ini");
                 try
                 {
                     // spawn.ini must point at the replay server before ReplayStart is called. It
                     // stays rewritten even if ReplayStart fails. An empty Solts list throws and is
                     // logged.
-                    ModifyIni(ddrawini, serverResponse.Port, serverResponse.Ip,
+                    ModifyIni(spawnIni, serverResponse.Port, serverResponse.Ip,
                         serverResponse.Solts[0].Solt);
                     var apiRes = GameApiComponent.ReplayStart(gameId);
                     if (!apiRes.Success)
@@ -253,7 +253,7 @@ namespace CncElectron.Domain.Component
             int tunnelPort = 58689;
             int ddrawPort = 13928;
             string binFilePath = getDataBin(gameId, false);;
-            string ddrawini = GetFilePath("spawn", ".ini");
+            string spawnIni = GetFilePath("spawn", ".ini");
             try
             {
                 if (!File.Exists(binFilePath))
@@ -261,9 +261,9 @@ namespace CncElectron.Domain.Component
                     processError("未找到回放数据");
                     return;
                 }
-                ModifyIni(ddrawini, tunnelPort, "127.0.0.1", ddrawPort);
+                ModifyIni(spawnIni, tunnelPort, "127.0.0.1", ddrawPort);
                 replayManager = GlobalReplayManager.Initialize();
-                replayManager.RefreshData(binFilePath, ddrawini);
+                replayManager.RefreshData(binFilePath, spawnIni);
                 // Cast to short: 13928 fits (max 32767), but a port above 32767 would wrap.
                 replayManager.AddRequestTable((short)ddrawPort);
                 // Removing the handler first keeps repeated replays from starting the game twice.
