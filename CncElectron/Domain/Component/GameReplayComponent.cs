@@ -74,10 +74,10 @@ namespace CncElectron.Domain.Component
                                 // it.
                                 lastReplayGameId = gameId;
                                 string GamePassword = UniversalUtil.GetMapPassword(gameId);
-                                using (ZipFile zip1 = ZipFile.Read(zipFile))
+                                using (ZipFile zip = ZipFile.Read(zipFile))
                                 {
-                                    zip1.Password = GamePassword;
-                                    foreach (ZipEntry zipEntry in zip1)
+                                    zip.Password = GamePassword;
+                                    foreach (ZipEntry zipEntry in zip)
                                     {
                                         if (!IsInsideDirectory(e.SaveDirectoryPath, zipEntry.FileName))
                                         {
@@ -143,9 +143,9 @@ namespace CncElectron.Domain.Component
         /// </summary>
         private void zipExtract(string saveDirectoryPath, string sourcePath)
         {
-            using (ZipFile zip1 = ZipFile.Read(sourcePath))
+            using (ZipFile zip = ZipFile.Read(sourcePath))
             {
-                foreach (ZipEntry zipEntry in zip1)
+                foreach (ZipEntry zipEntry in zip)
                 {
                     if (!IsInsideDirectory(saveDirectoryPath, zipEntry.FileName))
                     {
