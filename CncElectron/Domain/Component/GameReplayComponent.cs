@@ -252,7 +252,7 @@ namespace CncElectron.Domain.Component
         {
             int tunnelPort = 58689;
             int ddrawPort = 13928;
-            string binFilePath = getDataBin(gameId, false);;
+            string binFilePath = getDataBin(gameId, false);
             string spawnIni = GetFilePath("spawn", ".ini");
             try
             {
@@ -329,10 +329,8 @@ namespace CncElectron.Domain.Component
 
         private string GetFilePath(string name, string suffix)
         {
-            string gamePath = ProgramConstants.GamePath;
             // Plain concatenation: GamePath must end with a separator.
-            string filepath = gamePath + name + suffix;
-            return filepath;
+            return ProgramConstants.GamePath + name + suffix;
         }
 
         /// <summary>
