@@ -44,9 +44,9 @@ namespace CncElectron.Domain.Component
             // server as is.
             if (string.IsNullOrEmpty(oldVersionStr)||!oldVersionStr.Equals("9.9.9")){
                 var appVersion = Program.AssemblyVession.ToString();
-                var splitsdd = appVersion.Split(".");
-                var nowVersion= splitsdd[splitsdd.Length - 1];
-                var appVersionStr = appVersion.Substring(0, appVersion.Length - nowVersion.Length - 1);
+                var versionParts = appVersion.Split(".");
+                var revision= versionParts[versionParts.Length - 1];
+                var appVersionStr = appVersion.Substring(0, appVersion.Length - revision.Length - 1);
                 if (string.IsNullOrEmpty(oldVersionStr))
                 {
                     oldVersionStr = appVersionStr;
