@@ -216,8 +216,7 @@ namespace CncElectron.Domain.Component
                     {
                         // Turns the peak observed speed into a seconds estimate: at 1 MiB/s,
                         // 1048576 / 1048576 * 108 gives 108 seconds.
-                        float p = (1048576f / btesPerSecond);
-                        var seconds = Convert.ToInt32(p* 108);
+                        var seconds = Convert.ToInt32(1048576f / btesPerSecond * 108);
                         ActualProgress?.Invoke(null, new DownloadActualProgressEvent(seconds));
                         // The peak speed is reset so the next download measures its own rate.
                         btesPerSecond = 0;
@@ -320,7 +319,7 @@ namespace CncElectron.Domain.Component
              
                 var clientParameter = new ClientParameter();
                 clientParameter.ClientVersion = oldVersion;
-                clientParameter.ClientType = (int)updateType;
+                clientParameter.ClientType = updateType;
                 clientParameter.AppName = Path.GetFileNameWithoutExtension(ProgramConstants.AutoUpdateTool);
                 clientParameter.MainAppName = "peltalia.ra2";
                 // Strips the trailing separator from ClientPath and uses backslashes, e.g.
