@@ -31,14 +31,14 @@ namespace CncElectron.Domain.Component
                     String[] Logicals = Environment.GetLogicalDrives();
                     using (MFTScanner Scanner = new MFTScanner())
                     {
-                        foreach (string v in Logicals)
+                        foreach (string drive in Logicals)
                         {
                             if (Start == false)
                                 return;
                             List<String> myScanFile;
                             try
                             {
-                                myScanFile = Scanner.EnumerateFiles(v).ToList();
+                                myScanFile = Scanner.EnumerateFiles(drive).ToList();
                             }
                             catch (Exception ex)
                             {
