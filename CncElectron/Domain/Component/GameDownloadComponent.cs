@@ -118,12 +118,12 @@ namespace CncElectron.Domain.Component
             {
                 string gameFileName = "";
                 bool isZip = ZipFile.IsZipFile(zipFile);//判断文件是否是压缩文件
-                int tempLocation = 0;
-                using (ZipFile zip1 = ZipFile.Read(zipFile))
+                int lastPercentage = 0;
+                using (ZipFile zip = ZipFile.Read(zipFile))
                 {
-                    int count = zip1.Count();
+                    int count = zip.Count();
                     int index = 0;
-                    foreach (ZipEntry zipEntry in zip1)
+                    foreach (ZipEntry zipEntry in zip)
                     {
                         // Entries whose resolved path falls outside destDir are skipped and
                         // logged, not extracted.
@@ -143,9 +143,9 @@ namespace CncElectron.Domain.Component
                         index++;
                         //解压进度
                         int now = index * 100 / count;
-                        if (now > tempLocation)
+                        if (now > lastPercentage)
                         {
-                            tempLocation = now;
+                            lastPercentage = now;
                             WindowManager.Initialize().SendToRenderer(ChannelMsgType.SendDownloadInfo, new ToWebDownLoadInfo
                             {
                                 Sign = "game-zip",
