@@ -57,17 +57,17 @@ namespace CncElectron.Domain.Component
         {
             // Directory.GetDirectories throws if the path does not exist. That exception ends the
             // loading task unobserved.
-            var directory = Directory.GetDirectories(path);
-            if (directory.Length == 0)
+            var directories = Directory.GetDirectories(path);
+            if (directories.Length == 0)
             {
                 return;
             }
-            foreach (var dirc in directory)
+            foreach (var dataDirectory in directories)
             {
-                LoggerHelp.Debug("找到数据文件夹:" + dirc);
+                LoggerHelp.Debug("找到数据文件夹:" + dataDirectory);
                 EnqueueTask(new DataQueueInfo()
                 {
-                    DataDirectory = dirc,
+                    DataDirectory = dataDirectory,
                     GameConfig = gameConfig
                 });
             }
