@@ -50,10 +50,10 @@ namespace CncElectron.Domain
             if (isAres)
             {
                 try {
-                    var uniExePath = ProgramConstants.GamePath + "Ares2.dll";
+                    var ares2DllPath = ProgramConstants.GamePath + "Ares2.dll";
                     // A failed delete is only logged. The Ares extraction still runs and
                     // overwrites silently.
-                    if (System.IO.File.Exists(uniExePath)) System.IO.File.Delete(uniExePath);
+                    if (System.IO.File.Exists(ares2DllPath)) System.IO.File.Delete(ares2DllPath);
                 }
                 catch (Exception ex)
                 {
