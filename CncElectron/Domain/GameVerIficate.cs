@@ -241,7 +241,7 @@ namespace CncElectron.Domain
                     {
                         Task.Run(() =>
                         {
-                            WindowManager.Initialize().SendNotice(aresCheckReady ? "检测到您未进行过Ares模式赛前准备!立即测试会自动退出当前房间!" : "检测到您未进行过赛前准备!", WebNoticeType.NOT_READY, ingoreType.PLAYGAMELOBBY, false); ;
+                            WindowManager.Initialize().SendNotice(aresCheckReady ? "检测到您未进行过Ares模式赛前准备!立即测试会自动退出当前房间!" : "检测到您未进行过赛前准备!", WebNoticeType.NOT_READY, ingoreType.PLAYGAMELOBBY, false);
                         });
                     }
                     return false;
