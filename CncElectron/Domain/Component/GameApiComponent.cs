@@ -419,12 +419,12 @@ namespace CncElectron.Domain.Component
         /// 设置房间玩家上限数
         /// </summary>
         /// <param name="roomNo"></param>
-        /// <param name="num"></param>
+        /// <param name="maxPlayers"></param>
         /// <returns></returns>
-        public static ApiResponse<object> SetRoomMaxPlayers(string roomNo, int num)
+        public static ApiResponse<object> SetRoomMaxPlayers(string roomNo, int maxPlayers)
         {
             // The count is sent under the field name "max".
-            var response = new RestHttpHelper<ApiResponse<object>>().Post(Config.Initialize().gatewayAdress + "battlecenter/redwar/room/v1/set-maxplayers", new { roomNo, max = num }, false);
+            var response = new RestHttpHelper<ApiResponse<object>>().Post(Config.Initialize().gatewayAdress + "battlecenter/redwar/room/v1/set-maxplayers", new { roomNo, max = maxPlayers }, false);
             return response;
         }
 
