@@ -12,7 +12,6 @@ namespace CncElectron.Domain
     using ClientCore.FileUtils;
     using ClientCore.Game;
     using ClientCore.Settings;
-    using CncElectron.Entities;
 
     /// <summary>
     /// Lazily created single instance. It runs the readiness test, compares game file hashes with

@@ -6,7 +6,6 @@ using CncElectron.Domain.Multiplayer.GameNet;
 
 using CncElectron.Domain.Online;
 using ClientCore;
-using ClientCore.Game;
 
 using System;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using CncElectron.Entities.Response;
 using System;
 using ClientCore;
 using System.Collections.Generic;

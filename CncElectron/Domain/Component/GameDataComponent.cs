@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using ClientCore;
-using CncElectron.Entities.Response;
 
 namespace CncElectron.Domain.Component
 {
