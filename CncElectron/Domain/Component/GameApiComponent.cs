@@ -38,18 +38,18 @@ namespace CncElectron.Domain.Component
             try
             {
                 var fils = new List<UploadFile>();
-                var file = new UploadFile
+                var gameDataFile = new UploadFile
                 {
                     Parameter = "datafile",
                     FilePath = gameDataPath
                 };
-                fils.Add(file);
-                var file2 = new UploadFile
+                fils.Add(gameDataFile);
+                var playerDataFile = new UploadFile
                 {
                     Parameter = "matchFile",
                     FilePath = playerDataPath
                 };
-                fils.Add(file2);
+                fils.Add(playerDataFile);
                 var result = UploadFileToserver(fils);
                 LoggerHelp.Debug("上传返回：" + JsonConvert.SerializeObject(result));
                 return result;
@@ -531,18 +531,18 @@ namespace CncElectron.Domain.Component
             try
             {
                 var fils = new List<UploadFile>();
-                var file = new UploadFile
+                var gameConfigFile = new UploadFile
                 {
                     Parameter = "configFile",
                     FilePath = gameConfigPath
                 };
-                fils.Add(file);
-                var file2 = new UploadFile
+                fils.Add(gameConfigFile);
+                var playerDataFile = new UploadFile
                 {
                     Parameter = "playerFile",
                     FilePath = playerDataPath
                 };
-                fils.Add(file2);
+                fils.Add(playerDataFile);
                 var response = new RestHttpHelper<ApiResponse<object>>().PostFile(Config.Initialize().gatewayAdress + "battlecenter/redwar/room/v1/upload-game-config", fils, null, false);
                 return response;
             }
