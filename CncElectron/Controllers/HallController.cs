@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using CncElectron.Domain;
 using CncElectron.Domain.Component;
-using CncElectron.Domain.Multiplayer;
 using CncElectron.Domain.Multiplayer.GameMap;
 using CncElectron.Entities;
 using CncElectron.Entities.Response;
@@ -15,7 +13,6 @@ using ClientCore;
 using ClientCore.FileUtils;
 using ClientCore.Http;
 using ClientCore.Settings;
-using ElectronNET.API;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 

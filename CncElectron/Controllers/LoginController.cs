@@ -1,19 +1,14 @@
 using CncElectron.Domain;
-using CncElectron.Domain.Multiplayer;
 using CncElectron.Entities;
 using CncElectron.Entities.Response;
 using ClientCore;
 using ClientCore.Settings;
-using ElectronNET.API;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Management;
-using System.Net.Http;
 using System.Runtime.InteropServices;
 
 namespace CncElectron.Controllers

@@ -1,7 +1,5 @@
-using CncElectron.Domain.Component;
 using ClientCore;
 using Microsoft.AspNetCore.Mvc;
-using System;
 using CncElectron.Entities;
 
 namespace CncElectron.Controllers

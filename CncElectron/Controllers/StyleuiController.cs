@@ -1,6 +1,4 @@
-using CncElectron.Entities;
 using Microsoft.AspNetCore.Mvc;
-using System;
 
 namespace CncElectron.Controllers
 {
