@@ -77,8 +77,7 @@ namespace CncElectron.Controllers
                 {
                     foreach(var item in gameRuleMaps)
                     {
-                        var result = LoadingProcess.Instance().netLobby.gameLobby.VerifyMapInfo(item.MapSha1, item.Mode, false, true, true, 2);
-                        item.IsDownload = result;
+                        item.IsDownload = LoadingProcess.Instance().netLobby.gameLobby.VerifyMapInfo(item.MapSha1, item.Mode, false, true, true, 2);
                     }
                 }
             }
@@ -110,8 +109,7 @@ namespace CncElectron.Controllers
 
         public void GameTest(bool isAres = false)
         {
-            var gameVerIficate = GameVerIficate.Initialize();
-            gameVerIficate.PlayGameTest(isAres);
+            GameVerIficate.Initialize().PlayGameTest(isAres);
         }
 
 
@@ -229,7 +227,7 @@ namespace CncElectron.Controllers
                     mapPreviewPath = Path.ChangeExtension(mapFilePath, ".png");
                     if (!System.IO.File.Exists(mapPreviewPath))
                     {
-                       var sucess = MapPreviewExtractor.ExtractMapPreview(new IniFile(mapFilePath), mapPreviewPath);
+                       MapPreviewExtractor.ExtractMapPreview(new IniFile(mapFilePath), mapPreviewPath);
                     }
                 }
                 else if (!string.IsNullOrEmpty(imageFilePath))
@@ -427,8 +425,7 @@ namespace CncElectron.Controllers
                             // are skipped.
                             Task.Run(() =>
                             {
-                                var roomInfo = roomInfos.List;
-                                foreach (GameRoomInfo item in roomInfo)
+                                foreach (GameRoomInfo item in roomInfos.List)
                                 {
                                     if (item.ChannelName != null)
                                     {
@@ -495,8 +492,7 @@ namespace CncElectron.Controllers
 
         public async Task<ApiResponse<object>> JoinGame(JoinGameInfo joinGameInfo)
         {
-            var gg = await WindowManager.Initialize().JoinGame(joinGameInfo);
-            return gg;
+            return await WindowManager.Initialize().JoinGame(joinGameInfo);
         }
 
         public ApiResponse<UseMapInfo> GetMap(string mapSha1,string model,int gameVersion)

@@ -96,8 +96,7 @@ namespace CncElectron.Controllers
                         CustomField = loginSuccessInfo.CustomField
                     };
 
-                    var result = WindowManager.Initialize().LoginSuccess(newLogin);
-                    apiResponse.Success = result;
+                    apiResponse.Success = WindowManager.Initialize().LoginSuccess(newLogin);
 
                     // Saving the user id is a separate step, so a failure here is logged but does
                     // not change the login result.

@@ -267,8 +267,7 @@ namespace CncElectron.Controllers
                 
                 UserIniSettings.Instance.GameWindowMode.Value = (int) windowMode;
 
-                bool scoreScreen = UserIniSettings.Instance.SkipScoreScreen.Value;
-                if (scoreScreen != skipScoreScreen)
+                if (UserIniSettings.Instance.SkipScoreScreen.Value != skipScoreScreen)
                 {
                     UserIniSettings.Instance.SkipScoreScreen.Value = skipScoreScreen;
                 }
