@@ -408,14 +408,14 @@ namespace CncElectron.Controllers
                     return apiResponse;
                 }
 
-                var apiValidate = GameApiComponent.GetGameRoomInfoListV2(page, limit, version, Convert.ToInt32(pas));
-                if (apiValidate.Success)
+                var roomListResponse = GameApiComponent.GetGameRoomInfoListV2(page, limit, version, Convert.ToInt32(pas));
+                if (roomListResponse.Success)
                 {
                     // Rooms are cleared before deserializing. If the response has no rooms, the
                     // lobby is left empty.
                     LoadingProcess.Instance().netLobby.ClearGameRoomInfo();
 
-                    var roomInfos = JsonConvert.DeserializeObject<PageRoomInfo>(apiValidate.Data);
+                    var roomInfos = JsonConvert.DeserializeObject<PageRoomInfo>(roomListResponse.Data);
                     if (roomInfos != null)
                     {
                         if (roomInfos.List.Count > 0)
@@ -442,11 +442,11 @@ namespace CncElectron.Controllers
                     apiResponse.ErrorMsg = "获取失败,请稍后再试!";
                 }
 
-                apiResponse.Success = apiValidate.Success;
-                apiResponse.StatusCode = apiValidate.StatusCode;
+                apiResponse.Success = roomListResponse.Success;
+                apiResponse.StatusCode = roomListResponse.StatusCode;
                 // For a 401 the HTTP status itself is reported as the error code, so the page can
                 // tell an expired login apart from an API error.
-                apiResponse.ErrorCode = (apiValidate.StatusCode == HttpStatusCode.Unauthorized) ? (int)apiValidate.StatusCode : apiValidate.ErrorCode;
+                apiResponse.ErrorCode = (roomListResponse.StatusCode == HttpStatusCode.Unauthorized) ? (int)roomListResponse.StatusCode : roomListResponse.ErrorCode;
             }
             catch (Exception e)
             {
@@ -464,12 +464,12 @@ namespace CncElectron.Controllers
             try
             {
                 // The lookup always asks for the TS game type, whatever room is requested.
-                var apiValidate = GameApiComponent.GetGameRoomDetail(roomNo, PlayGameType.TS);
-                if (apiValidate.Success && apiValidate.Data != null)
+                var roomDetailResponse = GameApiComponent.GetGameRoomDetail(roomNo, PlayGameType.TS);
+                if (roomDetailResponse.Success && roomDetailResponse.Data != null)
                 {
-                    var data = JsonConvert.DeserializeObject<GameRoomInfo>(apiValidate.Data);
+                    var data = JsonConvert.DeserializeObject<GameRoomInfo>(roomDetailResponse.Data);
                     apiResponse.Data = data;
-                    apiResponse.Success = apiValidate.Success;
+                    apiResponse.Success = roomDetailResponse.Success;
                     LoadingProcess.Instance().netLobby.AddHostedNetGameInfo(data);
                 }
                 else
@@ -478,8 +478,8 @@ namespace CncElectron.Controllers
                     apiResponse.Success = false;
                 }
 
-                apiResponse.StatusCode = apiValidate.StatusCode;
-                apiResponse.ErrorCode = (apiValidate.StatusCode == HttpStatusCode.Unauthorized) ? (int)apiValidate.StatusCode : apiValidate.ErrorCode;
+                apiResponse.StatusCode = roomDetailResponse.StatusCode;
+                apiResponse.ErrorCode = (roomDetailResponse.StatusCode == HttpStatusCode.Unauthorized) ? (int)roomDetailResponse.StatusCode : roomDetailResponse.ErrorCode;
             }
             catch (Exception e)
             {
