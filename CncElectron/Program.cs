@@ -21,10 +21,6 @@ namespace CncElectron
         public static long StartTime = 0;
 
         public static System.Version AssemblyVession;
-        static Program(){
-            var dir = AppContext.BaseDirectory;
-            var s = Path.DirectorySeparatorChar;
-        }
 
         public static void Main(string[] args)
         {
