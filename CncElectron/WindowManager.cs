@@ -98,8 +98,8 @@ namespace CncElectron
                 {
                     if (SenderToWebQueue.Count > 0 && ProgramConstants.BridgeSuccess && UniversalUtil.GetUtcTime() - lastHeart < heartTimeOut)
                     {
-                        SenderToWebQueue.TryDequeue(out SendToWebInfo temp);
-                        Electron.IpcMain.Send(temp.browserWindow, temp.channel, temp.sendChannelMsg);
+                        SenderToWebQueue.TryDequeue(out SendToWebInfo sendInfo);
+                        Electron.IpcMain.Send(sendInfo.browserWindow, sendInfo.channel, sendInfo.sendChannelMsg);
                     }
                     if (SenderToWebQueue.Count > 200)
                     {
@@ -127,8 +127,8 @@ namespace CncElectron
                 {
                     if (MajorSenderToWebQueue.Count > 0 && ProgramConstants.BridgeSuccess && UniversalUtil.GetUtcTime() - lastHeart < heartTimeOut)
                     {
-                        MajorSenderToWebQueue.TryDequeue(out SendToWebInfo temp);
-                        Electron.IpcMain.Send(temp.browserWindow, temp.channel, temp.sendChannelMsg);
+                        MajorSenderToWebQueue.TryDequeue(out SendToWebInfo sendInfo);
+                        Electron.IpcMain.Send(sendInfo.browserWindow, sendInfo.channel, sendInfo.sendChannelMsg);
                     }
                     if (MajorSenderToWebQueue.Count > 200)
                     {
@@ -330,11 +330,11 @@ namespace CncElectron
         /// <returns></returns>
         private async Task ShowModel(OptionInfo optionInfo, bool jumpCheckShow = false)
         {
-            bool idWindow = windowMaps.TryGetValue(optionInfo.Window, out int minId);
-            LoggerHelp.Debug($"receive message:{optionInfo.Window},mind:{minId},isGet:{idWindow}---------------");
-            if (idWindow)
+            bool isGet = windowMaps.TryGetValue(optionInfo.Window, out int windowId);
+            LoggerHelp.Debug($"receive message:{optionInfo.Window},mind:{windowId},isGet:{isGet}---------------");
+            if (isGet)
             {
-                var getWindow = Electron.WindowManager.BrowserWindows.Where(a => a.Id == minId)?.FirstOrDefault();
+                var getWindow = Electron.WindowManager.BrowserWindows.Where(a => a.Id == windowId)?.FirstOrDefault();
                 if (getWindow != null)
                 {
                     var isShow = await getWindow.IsVisibleAsync();
@@ -389,7 +389,7 @@ namespace CncElectron
             var display = await GetDisplayAsync();
             getChangeSize(display, optionInfo.Width, optionInfo.Height, out int changeWidth, out int changeHeight);
 
-            var mainWindow = await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
+            var window = await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
             {
                 Show = false,
                 Width = 200,
@@ -404,56 +404,55 @@ namespace CncElectron
                 Modal = isGameRoom
 
             }, viewPath);
-            var minWindow = mainWindow;
 
             //sometimes the page is too big to solve it may be that it is modalized
             if (optionInfo.Window == "createroom")
             {
-                bool getMain = windowMaps.TryGetValue("main", out int minId);
+                bool getMain = windowMaps.TryGetValue("main", out int mainId);
                 if (getMain)
                 {
-                    var parentWindow = Electron.WindowManager.BrowserWindows.Where(a => a.Id == minId).Single();
-                    minWindow.SetParentWindow(parentWindow);
+                    var parentWindow = Electron.WindowManager.BrowserWindows.Where(a => a.Id == mainId).Single();
+                    window.SetParentWindow(parentWindow);
                 }
             }
             if (optionInfo.AlwaysOnTop)
             {
-                minWindow.SetAlwaysOnTop(true);
+                window.SetAlwaysOnTop(true);
             }
 
-            windowMaps[optionInfo.Window] = minWindow.Id;
+            windowMaps[optionInfo.Window] = window.Id;
 
-            minWindow.SetSize(changeWidth, changeHeight);
+            window.SetSize(changeWidth, changeHeight);
 
             //ShowModalDialog
             if (isGameRoom)
             {
-                minWindow.Show();
+                window.Show();
             }
 
-            minWindow.OnReadyToShow += () =>
+            window.OnReadyToShow += () =>
             {
-                minWindow.Center();
-                minWindow.Show();
+                window.Center();
+                window.Show();
             };
-            minWindow.OnClose += () =>
+            window.OnClose += () =>
             {
-                minWindow.SetParentWindow(null);
+                window.SetParentWindow(null);
             };
-            minWindow.OnClosed += () =>
+            window.OnClosed += () =>
             {
                 if (NeedShowWindows.Contains(optionInfo.Window))
                 {
                     this.LeaveGameRoom();
                 }
-                minWindow.SetParentWindow(null);
+                window.SetParentWindow(null);
                 windowMaps.Remove(optionInfo.Window);
             };
-            minWindow.OnMaximize += () =>
+            window.OnMaximize += () =>
             {
                 SendToRenderer(ChannelMsgType.WindowMaxStatus, "1", false);
             };
-            minWindow.OnUnmaximize += () =>
+            window.OnUnmaximize += () =>
             {
                 SendToRenderer(ChannelMsgType.WindowMaxStatus, "0", true);
             };
@@ -627,8 +626,8 @@ namespace CncElectron
             BrowserWindow window = null;
             if (kickOut)
             {
-                bool isGet3 = windowMaps.TryGetValue("createroom", out int id);
-                if (isGet3)
+                bool isGet = windowMaps.TryGetValue("createroom", out int id);
+                if (isGet)
                 {
                     window = Electron.WindowManager.BrowserWindows.Where(a => a.Id == id).Single();
                     if (window != null)
