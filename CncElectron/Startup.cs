@@ -125,7 +125,7 @@ namespace CncElectron
             LoggerHelp.Debug(">>>>>>>>>>>>>>>>>>c# CreateWindowAsync");
             // Equal min, max and size values keep the window at 1280x720 even though Resizable is
             // true; UseContentSize applies the size to the page area, not the frameless border.
-            var window = await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
+            var mainWindow = await Electron.WindowManager.CreateWindowAsync(new BrowserWindowOptions
             {
                 Show = true,
                 Width = 1280,
@@ -143,7 +143,6 @@ namespace CncElectron
                 Minimizable = false,
             }, ($"http://localhost:{BridgeSettings.WebPort}/Login/index"));
 
-            var mainWindow = window;
             // Registers the window under "main" so other code can find it by name.
             WindowManager.windowMaps.Add("main", mainWindow.Id);
 

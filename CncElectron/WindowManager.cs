@@ -290,8 +290,7 @@ namespace CncElectron
                         {
                             continue;
                         }
-                        string windowName = "main";
-                        bool getMainId = windowMaps.TryGetValue(windowName, out int id);
+                        bool getMainId = windowMaps.TryGetValue("main", out int id);
                         if (!getMainId)
                         {
                             break;
@@ -845,8 +844,7 @@ namespace CncElectron
         {
             LoggerHelp.Debug("加入游戏");
             ProgramConstants.QuickJoinJame = false;
-            ApiResponse<object> response = await ProcessJoinGameAsync(joinGameInfo);
-            return response;
+            return await ProcessJoinGameAsync(joinGameInfo);
         }
 
         /// <summary>
@@ -964,7 +962,7 @@ namespace CncElectron
 
                 int tries = 0;
                 ProgramConstants.QuickJoinJame = true;
-                ProgramConstants.RetryQuickJoinLimit = isHaveMapsha1 ? false : true;
+                ProgramConstants.RetryQuickJoinLimit = !isHaveMapsha1;
                 lastQuickJoinInfo = joinGameInfo;
 
                 while (tries < 3)
