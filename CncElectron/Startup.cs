@@ -202,9 +202,9 @@ namespace CncElectron
         public void EventListen()
         {
             // Start runs on a worker thread so it does not block the ready-to-show handler.
-            System.Threading.Tasks.Task.Run(new Action(() =>{
+            Task.Run(() =>{
                 WindowManager.Initialize().Start();
-            }));
+            });
         }
     }
 }
