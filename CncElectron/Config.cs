@@ -1,5 +1,4 @@
 using System;
-using CncElectron.Domain;
 using ClientCore;
 using ClientCore.Settings;
 

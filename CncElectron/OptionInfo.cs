@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using ElectronNET.API.Entities;
 using Newtonsoft.Json.Linq;
-using ClientCore;
 
 namespace CncElectron
 {

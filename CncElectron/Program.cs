@@ -1,16 +1,11 @@
-using System;
-using System.IO;
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using NLog.Extensions.Logging;
 using ElectronNET.API;
-using ElectronNET.API.Entities;
 using System.Collections.Generic;
-using ClientCore;
 using System.Net;
 
 namespace CncElectron

@@ -1,18 +1,15 @@
 using ElectronNET.API;
 using ElectronNET.API.Entities;
 using ClientCore;
-using GeneralUpdate.ClientCore;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using System;
 using System.Text;
 using System.Threading.Tasks;
 using CncElectron.Domain.Component;
-using CncElectron;
 
 namespace CncElectron
 {
