@@ -800,7 +800,7 @@ namespace CncElectron
         {
             try
             {
-                if (LoadingProcess.isAlreadyLoading)
+                if (LoadingProcess.isAlreadyLoaded)
                 {
                     _ = LoadingProcess.Instance().netLobby.isInitialize;
                 }

@@ -28,7 +28,7 @@ namespace CncElectron.Domain
 		/// Static flag that is set false when loading starts and true only once the new lobby
 		/// object exists.
 		/// </summary>
-		public static bool isAlreadyLoading = false;
+		public static bool isAlreadyLoaded = false;
         public static LoadingProcess Instance()
         {
             if(_instance ==null)
@@ -42,8 +42,8 @@ namespace CncElectron.Domain
 
         public void Initialize()
         {
-			isAlreadyLoading = false;
-            LoggerHelp.Debug($"Initialize LoadingProcess status:{isAlreadyLoading}");
+			isAlreadyLoaded = false;
+            LoggerHelp.Debug($"Initialize LoadingProcess status:{isAlreadyLoaded}");
             // Loading runs on its own task, so Initialize returns before any map is loaded.
             mapLoadTask = new Task(LoadMaps);
             mapLoadTask.Start();
@@ -87,7 +87,7 @@ namespace CncElectron.Domain
             var lobby = new NetGameLobby("MultiplayerGameLobby", mapLoader.GameModes, Connections, tunnelHandler, Games, netUserData, mapLoader);
             netLobby = new NetLobby(Connections, lobby, tunnelHandler, Games, netUserData);
             // The flag is set before netLobby.Initialize runs. Progress step 3 is sent after that.
-            isAlreadyLoading = true;
+            isAlreadyLoaded = true;
              netLobby.Initialize();
             WindowManager.Initialize().SendToRenderer(ChannelMsgType.LOADING_PROCESS, 3, true);
 
