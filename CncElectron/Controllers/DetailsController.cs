@@ -2,7 +2,6 @@ using CncElectron.Domain;
 using CncElectron.Domain.Component;
 using CncElectron.Entities.Response;
 using ClientCore;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Threading.Tasks;

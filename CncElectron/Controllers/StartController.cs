@@ -1,6 +1,4 @@
-using ClientCore;
 using Microsoft.AspNetCore.Mvc;
-using CncElectron.Entities;
 
 namespace CncElectron.Controllers
 {

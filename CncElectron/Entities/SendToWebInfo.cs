@@ -1,5 +1,4 @@
 using ElectronNET.API;
-using Newtonsoft.Json;
 
 namespace CncElectron.Entities
 {

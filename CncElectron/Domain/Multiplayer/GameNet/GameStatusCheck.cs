@@ -1,7 +1,6 @@
 using ClientCore;
 using CncElectron.Domain.Component;
 using CncElectron.Entities;
-using ElectronNET.API.Entities;
 using System;
 using System.Net;
 using Timer = System.Timers.Timer;
